@@ -1,0 +1,730 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Data;
+using System.IO;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Telerik.Web.UI;
+using framework_business;
+using framework_library;
+
+public partial class controls_surface_surface : ISurfaceBase
+{
+    #region SURFACE SPECIFIC METHODS
+
+    private bool SaveBubbleData(oSurfaceItem surfaceItem)
+    {
+        ArrayList fieldData = new ArrayList();
+        ArrayList surfaceFields = (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", surfaceItem.surfaceId.ToString(), "sequence", "pal_", false);
+        DataTable surfaceData = (DataTable)xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId", surfaceItem.surfaceId + "," + surfaceItem.recId, "recId", "pal_", false);
+        DataTable fieldDataTable = new DataTable();
+        fieldDataTable = surfaceData.Clone();
+        oSurfaceAction divideAction = new oSurfaceAction();
+        oSurfaceAction lookupAction = new oSurfaceAction();
+        foreach (oSurfaceAction sAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType", "1", "", "pal_", false))
+        {
+            if (sAction.action == "Divide")
+                divideAction = sAction;
+            else if (sAction.action == "Lookup")
+                lookupAction = sAction;
+        }
+
+        string fName = "";
+        string fSurname = "";
+        string fEmail = "";
+        string fPatientNumber = "";
+        string fCell = "";
+        string fRegDate = "";
+        foreach (oSurfaceField field in surfaceFields)
+        {
+            oSurfaceFieldData surfaceFieldItem = new oSurfaceFieldData();
+
+            fieldDataTable.Clear();
+            // Rows are copied into the reused clone of the table, and only the first match becomes
+            // the existing record to update. When no row exists, the new empty item from above is
+            // kept, which makes the save an insert.
+            surfaceData.AsEnumerable().Where(row => row.Field<int>("surfaceFieldId") == field.recId).CopyToDataTable(fieldDataTable, LoadOption.OverwriteChanges);
+            foreach (oSurfaceFieldData surfaceDataValue in utils.ConvertDataTableToList(fieldDataTable, typeof(oSurfaceFieldData)))
+            {
+                surfaceFieldItem = surfaceDataValue;
+                break;
+            }
+
+            surfaceFieldItem.surfaceFieldID = field.recId;
+            surfaceFieldItem.surfaceId = surfaceItem.surfaceId;
+            surfaceFieldItem.surfaceItemId = surfaceItem.recId;
+
+            // Labels, images and inactive fields keep their stored values, but they are still
+            // added so the saved collection covers every field.
+            if (field.surfaceFieldTypeId == (int)pNums.FieldType.LABELS || field.surfaceFieldTypeId == (int)pNums.FieldType.IMAGE || !field.isActive)
+            {
+                fieldData.Add(surfaceFieldItem);
+                continue;
+            }
+            switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), field.surfaceFieldTypeId))
+            {
+                case pNums.FieldType.CHECK:
+                    CheckBox c = (CheckBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (c == null)
+                    {
+                        break;
+                    }
+                    // The e-mail-sent box records whether the registration mail had already gone
+                    // out, then is forced on so the stored value says sent. The respondent check
+                    // further down relies on the captured mailSent value.
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_EmailSent")
+                    {
+                        mailSent = c.Checked;
+                        c.Checked = true;
+                    }
+                    surfaceFieldItem.surfaceFieldValueBool = c.Checked;
+
+                    break;
+                case pNums.FieldType.DATE:
+                    TextBox dt = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (dt == null)
+                    {
+                        break;
+                    }
+                    if (dt.Text != string.Empty)
+                        surfaceFieldItem.surfaceFieldValueDate = utils.formatStringToDate(dt.Text);
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_RegistrationDate")
+                        fRegDate = dt.Text;
+                    break;
+                case pNums.FieldType.DATETIME:
+                    break;
+                case pNums.FieldType.DECIMAL:
+                    TextBox dCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (dCmb == null)
+                    {
+                        break;
+                    }
+                    decimal dNum;
+                    dNum = 0;
+                    decimal.TryParse(dCmb.Text, out dNum);
+                    surfaceFieldItem.surfaceFieldValueDecimal = dNum;
+
+                    break;
+                case pNums.FieldType.EINT:
+                    DropDownList Dcmb = (DropDownList)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (Dcmb == null)
+                    {
+                        break;
+                    }
+                    // An EINT field with a relational object stores the selected value as text.
+                    // One without it stores a lookup id plus an optional reason text.
+                    if (field.relationalObject.Length > 0 && field.relationalObject != "0")
+                    {
+                        surfaceFieldItem.surfaceFieldValueChar = Dcmb.SelectedValue.ToString();
+                        break;
+                    }
+                    int DdNum;
+                    DdNum = 0;
+                    int.TryParse(Dcmb.SelectedValue, out DdNum);
+                    surfaceFieldItem.surfaceFieldLookupID = DdNum;
+
+                    TextBox Dc = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
+                    if (Dc == null)
+                    {
+                        break;
+                    }
+                    surfaceFieldItem.surfaceFieldValueChar = Dc.Text;
+                    break;
+                case pNums.FieldType.LIST:
+                    ListBox lst = (ListBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (lst == null)
+                    {
+                        break;
+                    }
+                    string lstvalues = string.Empty;
+
+                    foreach (ListItem i in lst.Items)
+                    {
+                        if (i.Selected)
+                            if (lstvalues == string.Empty)
+                                lstvalues = i.Value.ToString();
+                            else
+                                lstvalues = lstvalues + "," + i.Value;
+                    }
+                    surfaceFieldItem.surfaceFieldValueChar = lstvalues;
+                    break;
+                case pNums.FieldType.LONGSTRING:
+                    HtmlTextArea lob = (HtmlTextArea)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (lob == null)
+                    {
+                        break;
+                    }
+                    surfaceFieldItem.surfaceFieldValueChar = lob.Value;
+                    break;
+                case pNums.FieldType.INT:
+                    TextBox cmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (cmb == null)
+                    {
+                        break;
+                    }
+                    // ParentSurfaceItemId is never read from the form. It always takes the parent
+                    // this control was given.
+                    if (field.surfaceFieldName != "ParentSurfaceItemId")
+                    {
+                        if (field.isUnique)
+                        {
+                            string tVal = cmb.Text;
+                            // A duplicate unique value aborts the whole save with false. Nothing
+                            // has been written yet, because the collection is saved only at the
+                            // end, but any controlled-value counters updated earlier in the loop
+                            // stay written.
+                            if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, true) == true)
+                                return false;
+                        }
+                        int Num;
+                        Num = 0;
+                        int.TryParse(cmb.Text, out Num);
+                        surfaceFieldItem.surfaceFieldValueNum = Num;
+                        if (field.isControlled)
+                        {
+                            // The controlled counter moves forward by one only, not to the entered
+                            // number. With controlledValue "5", entering 9 stores "6".
+                            // Convert.ToInt32 throws when controlledValue is not numeric, while
+                            // the TryParse that follows would treat it as 0.
+                            if (Num > Convert.ToInt32(field.controlledValue))
+                            {
+                                int count = 0;
+                                int.TryParse(field.controlledValue, out count);
+                                count++;
+                                field.controlledValue = count.ToString();
+                                xData.UpdateTyped("recId", field.recId.ToString(), typeof(oSurfaceField), field, "pal_", false);
+                            }
+                        }
+
+                        if (field.surfaceFieldName == "PatientInformation_PatientDetails_PatientNumber")
+                            fPatientNumber = Num.ToString();
+                    }
+                    else
+                    {
+                        if (field.surfaceFieldName == "ParentSurfaceItemId")
+                        {
+                            surfaceFieldItem.surfaceFieldValueNum = this.ParentSurfaceItemId;
+                        }
+                    }
+                    break;
+                case pNums.FieldType.LEINT:
+                    break;
+                case pNums.FieldType.LINT:
+                    break;
+                case pNums.FieldType.LOOKUPS:
+                    break;
+                case pNums.FieldType.MULTIENTITY:
+                    break;
+                case pNums.FieldType.MULTILIST:
+                    break;
+                case pNums.FieldType.RADIO:
+                    RadioButtonList r = (RadioButtonList)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (r == null)
+                    {
+                        break;
+                    }
+                    int rLook;
+                    rLook = 0;
+                    int.TryParse(r.SelectedValue, out rLook);
+                    surfaceFieldItem.surfaceFieldLookupID = rLook;
+
+                    TextBox rc = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
+                    if (rc == null)
+                    {
+                        break;
+                    }
+                    surfaceFieldItem.surfaceFieldValueChar = rc.Text;
+                    break;
+                case pNums.FieldType.RICHTEXT:
+                    break;
+                case pNums.FieldType.TBOX:
+                    TextBox tCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tCmb == null)
+                    {
+                        break;
+                    }
+                    if (field.isUnique)
+                    {
+                        string tVal = tCmb.Text;
+                        if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, false) == true)
+                            return false;
+                    }
+                    surfaceFieldItem.surfaceFieldValueChar = tCmb.Text;
+
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_FirstNames")
+                        fName = tCmb.Text;
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_Surname")
+                        fSurname = tCmb.Text;
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_EmailAddress")
+                        fEmail = tCmb.Text;
+                    if (field.surfaceFieldName == "PatientInformation_PatientDetails_MobileNumber")
+                        fCell = tCmb.Text;
+
+                    break;
+                case pNums.FieldType.TCLOB:
+
+
+                    break;
+                case pNums.FieldType.TDEC:
+                    TextBox tdCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tdCmb == null)
+                    {
+                        break;
+                    }
+                    // A divide field is recalculated from two other fields on each save: the
+                    // actionSource field divided by the field whose id is in actionValue. For
+                    // example, 150 over 3 shows 50. Only the text box is updated; nothing is
+                    // stored on the data item for this field.
+                    if (field.actionType == 1 && field.action == divideAction.recId)
+                    {
+                        decimal? valAmount = null;
+                        decimal? divAmount = null;
+
+                        foreach (oSurfaceField rsfield in surfaceFields)
+                        {
+                            int divSource = 0;
+                            int.TryParse(field.actionValue, out divSource);
+                            decimal parsed = 0;
+
+                            if (rsfield.recId == field.actionSource)
+                            {
+                                switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), rsfield.surfaceFieldTypeId))
+                                {
+                                    case pNums.FieldType.TBOX:
+                                    case pNums.FieldType.INT:
+                                    case pNums.FieldType.DECIMAL:
+                                        TextBox srcTxt = (TextBox)pnlSurfaceForm.FindControl(rsfield.surfaceFieldName);
+                                        if (srcTxt != null && decimal.TryParse(srcTxt.Text, out parsed))
+                                            valAmount = parsed;
+                                        break;
+                                }
+                                // The source field is skipped for the divisor check, so a field
+                                // set as both source and divisor gives only a value and the box is
+                                // cleared.
+                                continue;
+                            }
+
+                            if (divSource > 0 && rsfield.recId == divSource)
+                            {
+                                switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), rsfield.surfaceFieldTypeId))
+                                {
+                                    case pNums.FieldType.TBOX:
+                                    case pNums.FieldType.INT:
+                                    case pNums.FieldType.DECIMAL:
+                                        TextBox divTxt = (TextBox)pnlSurfaceForm.FindControl(rsfield.surfaceFieldName);
+                                        if (divTxt != null && decimal.TryParse(divTxt.Text, out parsed))
+                                            divAmount = parsed;
+                                        break;
+                                }
+                            }
+                        }
+
+                        // Both operands must parse and the divisor must be non-zero, otherwise the
+                        // box is cleared, so division by zero cannot occur.
+                        if (valAmount.HasValue && divAmount.HasValue && divAmount != 0)
+                        {
+                            tdCmb.Text = utils.returnFormattedDecimal((valAmount / divAmount).ToString(), false);
+                        }
+                        else
+                        {
+                            tdCmb.Text = "";
+                        }
+                    }
+                    else if (field.actionType == 1 && field.action == lookupAction.recId)
+                    {
+                        // A lookup field stores the text from CalculateLookup, keyed by the source
+                        // field's number. If the source box is missing or its text is not numeric,
+                        // the stored value is left unchanged.
+                        decimal lookupIndex = 0;
+                        bool doCalc = false;
+
+                        foreach (oSurfaceField rsfield in surfaceFields)
+                        {
+                            if (rsfield.recId == field.actionSource)
+                            {
+                                TextBox txt = (TextBox)pnlSurfaceForm.FindControl(rsfield.surfaceFieldName);
+                                if (txt == null)
+                                {
+                                    break;
+                                }
+                                doCalc = decimal.TryParse(txt.Text, out lookupIndex);
+                                break;
+                            }
+                        }
+
+                        if (doCalc)
+                        {
+                            surfaceFieldItem.surfaceFieldValueChar = CalculateLookup(field, lookupIndex);
+                        }
+                    }
+                    else
+                    {
+                        // Free text that does not parse as a decimal is kept in the char column,
+                        // so it is not lost.
+                        decimal number = 0;
+                        if (decimal.TryParse(tdCmb.Text, out number))
+                        {
+                            surfaceFieldItem.surfaceFieldValueDecimal = number;
+                        }
+                        else
+                        {
+                            surfaceFieldItem.surfaceFieldValueChar = tdCmb.Text;
+                        }
+                    }
+                    break;
+                case pNums.FieldType.TEMAIL:
+                    break;
+                case pNums.FieldType.TPASS:
+                    break;
+
+                case pNums.FieldType.NUMBERTOWORDS:
+                    break;
+
+                    //Address
+                case pNums.FieldType.COMPOUND1:
+                    TextBox cmpuond1F1 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "1");
+                    TextBox cmpuond1F2 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "2");
+                    TextBox cmpuond1F3 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "3");
+                    TextBox cmpuond1F4 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "4");
+                    TextBox cmpuond1F5 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "5");
+                    TextBox cmpuond1F6 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "6");
+                    string address = string.Empty;
+                    // Each part is written as "~n~text~|~". A missing control writes only the
+                    // separator, so the positions of later parts still line up.
+                    if (cmpuond1F1 != null)
+                        address += "~1~" + cmpuond1F1.Text + "~|~";
+                    else
+                        address += "~|~";
+                    if (cmpuond1F2 != null)
+                        address += "~2~" + cmpuond1F2.Text + "~|~";
+                    else
+                        address += "~|~";
+                    if (cmpuond1F3 != null)
+                        address += "~3~" + cmpuond1F3.Text + "~|~";
+                    else
+                        address += "~|~";
+                    if (cmpuond1F4 != null)
+                        address += "~4~" + cmpuond1F4.Text + "~|~";
+                    else
+                        address += "~|~";
+                    // An empty fifth address part is saved as "South Africa".
+                    if (cmpuond1F5 != null)
+                        if (cmpuond1F5.Text == string.Empty)
+                            address += "~5~South Africa~|~";
+                        else
+                            address += "~5~" + cmpuond1F5.Text + "~|~";
+                    else
+                        address += "~|~";
+                    if (cmpuond1F6 != null)
+                        address += "~6~" + cmpuond1F6.Text;
+                    // The length check runs after Substring, so an address shorter than four
+                    // characters throws before it is tested. When the last part ends in "~|~",
+                    // that separator is cut off; with F6 present, the string already ends in its
+                    // text and is left as it is.
+                    if (address.Substring(address.Length - 4).Equals("~|~") && address.Length > 4)
+                        address = address.Substring(0, address.Length - 4);
+
+                    surfaceFieldItem.surfaceFieldValueChar = address;
+
+                    break;
+
+                    //MultiEntity, CheckboxLIST/MultiSelection
+                case pNums.FieldType.COMPOUND2:
+
+                    if (field.alternateView)
+                    {
+                        CheckBoxList MChk = (CheckBoxList)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                        if (MChk != null)
+                        {
+                            string MChecked = "";
+
+                            foreach (ListItem itm in MChk.Items)
+                            {
+                                if (itm.Selected)
+                                    MChecked += itm.Value.ToString() + "~R~" + "~|~";
+                            }
+                            surfaceFieldItem.surfaceFieldValueChar = MChecked;
+                        }
+                    }
+                    else
+                    {
+                        Panel pChk = (Panel)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                        if (pChk != null)
+                        {
+                            string Checked = "";
+                            foreach (Control cChk in pChk.Controls)
+                            {
+                                // Only plain CheckBox controls count, because the type is compared
+                                // exactly. An unchecked box still adds an empty "~R~~|~" entry, so
+                                // entries keep the order of the panel's checkboxes.
+                                if (cChk.GetType() == typeof(CheckBox))
+                                {
+                                    CheckBox chk = (CheckBox)cChk;
+                                    if (chk.Checked)
+                                    {
+                                        string CheckID = "";
+                                        string CheckRow = "";
+
+                                        // The option id is the text after the last underscore in
+                                        // the checkbox ID. Any text the user typed comes from a
+                                        // sibling TextBox whose ID is the checkbox ID plus "Text".
+                                        if (chk.ID.LastIndexOf("_") > 0)
+                                        {
+                                            CheckID = chk.ID.Substring(chk.ID.LastIndexOf("_") + 1);
+                                            TextBox tOth = (TextBox)chk.Parent.FindControl(chk.ID + "Text");
+                                            if (tOth != null)
+                                                CheckRow += tOth.Text;
+                                        }
+                                        Checked += CheckID + "~R~" + CheckRow + "~|~";
+                                    }
+                                    else
+                                        Checked += "~R~" + "~|~";
+                                }
+                            }
+                            surfaceFieldItem.surfaceFieldValueChar = Checked;
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+            fieldData.Add(surfaceFieldItem);
+        }
+
+        // Registration mail goes only to respondent users, and only when the form did not already
+        // record it as sent. If SendRegistrationEmail returns false, mailSent stays false and the
+        // next save tries again.
+        if (utils.verifySession("user"))
+        {
+            oUser user = (oUser)Session["user"];
+            if (user.userType == (int)pNums.UserType.RESPONDENT && mailSent == false)
+            {
+                mailSent = SendRegistrationEmail(fName, fSurname, fEmail, fPatientNumber, fCell, fRegDate);
+            }
+        }
+
+        // Every row is re-stamped with the item id just before the save, so rows created above
+        // point at this item even if surfaceItem.recId changed while the fields were being read.
+        foreach (oSurfaceFieldData fd in fieldData)
+        {
+            fd.surfaceItemId = surfaceItem.recId;
+        }
+
+        xData.SaveTypedCollection("recId", typeof(oSurfaceFieldData), fieldData, "pal_", false);
+        return true;
+    }
+    
+    private void PersistChildApp()
+    {
+        try
+        {
+            if (this.ChildAppItem != null)
+            {
+                foreach (oSurface childApp in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", this.ChildAppItem.surfaceId.ToString(), "", "pal_", false))
+                {
+                    //If Page Not Exists, Fix it
+                    if (!File.Exists(Server.MapPath(surfacePath + childApp.name + ".ascx")))
+                        this.BuildControl(childApp);
+
+                    ISurfaceBase ua = (ISurfaceBase)LoadControl(surfacePath + childApp.name + ".ascx");
+                    // The ID joins the child name with its item id, so each child item loads as
+                    // its own distinct control.
+                    ua.ID = childApp.name + this.ChildAppItem.recId.ToString();
+
+                    ua.SurfaceApp = childApp;
+                    ua.ParentSurfaceItemId = this.SurfaceAppItemId;
+                    ua.ParentSurfaceId = this.SurfaceApp.recId;
+                    ua.SurfaceAppItem = ChildAppItem;
+                    ua.SurfaceAppItemId = ChildAppItem.recId;
+                    ua.IsClone = this.ChildIsClone;
+                    ua.IsChildSurface = true;
+                    
+                    if ((Panel)ua.FindControl("pnlSurfaceFieldModal") != null)
+                        ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
+
+                    string obj = string.Empty;
+                    if (this.IsChildSurface)
+                    {
+                        obj = "Sub";
+                        ua.IsSubChildSurface = true;
+                    }
+
+
+
+                    // The host names end in "Sub" when this control is itself a child, so a
+                    // grandchild goes into the nested dialog and does not replace its parent.
+                    if (this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder != null)
+                    {
+                        PlaceHolder children = this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder;
+                        Label lbl = this.Parent.FindControl("lblChildAppTitle" + obj) as Label;
+                        UpdatePanel upd = this.Parent.FindControl("upChildApp" + obj) as UpdatePanel;
+
+                        // Clearing first means the dialog holds only one child surface at a time.
+                        children.Controls.Clear();
+                        children.Controls.Add(ua);
+                        lbl.Text = childApp.surface;
+
+                        ua.ReloadControl(this.ChildAppItem, this.ChildIsView, this.ChildIsNew, true);
+
+                        upd.Update();
+
+                        this.BindChildGrid(this.ChildAppItem.surfaceId);
+                    }
+                }
+            }
+        }
+        catch (Exception gex)
+        {
+            exception.HandleException("surface:", MethodInfo.GetCurrentMethod().Name, gex.Message, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+
+    private void PersistChildEdit(int itemId)
+    {
+        if (itemId > 0)
+        {
+            foreach (oSurfaceItem item in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
+            {
+                foreach (oSurfaceGridOptions so in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", item.surfaceId.ToString(), "", "pal_", false))
+                {
+                    pNums.SurfaceGridEditType et = (pNums.SurfaceGridEditType)Enum.ToObject(typeof(pNums.SurfaceGridEditType), so.surfaceGridEditTypeId);
+                    // Only grids set to modal edit open the item here. Other edit types do
+                    // nothing.
+                    if (et == pNums.SurfaceGridEditType.MODAL)
+                    {
+                        foreach (oSurface childApp in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", item.surfaceId.ToString(), "", "pal_", false))
+                        {
+                            if (!File.Exists(Server.MapPath(surfacePath + childApp.name + ".ascx")))
+                                this.BuildControl(childApp);
+
+                            ISurfaceBase ua = (ISurfaceBase)LoadControl(surfacePath + childApp.name + ".ascx");
+                            ua.ID = childApp.name + item.recId.ToString();
+
+                            ua.SurfaceApp = childApp;
+                            ua.ParentSurfaceItemId = this.SurfaceAppItemId;
+                            ua.ParentSurfaceId = this.SurfaceApp.recId;
+                            ua.SurfaceAppItem = item;
+                            ua.SurfaceAppItemId = item.recId;
+                            ua.IsChildSurface = true;
+
+                            if ((Panel)ua.FindControl("pnlSurfaceFieldModal") != null)
+                                ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
+
+                            string obj = string.Empty;
+                            if (this.IsChildSurface)
+                            {
+                                obj = "Sub";
+                                ua.IsSubChildSurface = true;
+                            }
+                            if (this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder != null)
+                            {
+                                PlaceHolder children = this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder;
+                                Label lbl = this.Parent.FindControl("lblChildAppTitle" + obj) as Label;
+                                UpdatePanel upd = this.Parent.FindControl("upChildApp" + obj) as UpdatePanel;
+                                
+                                children.Controls.Clear();
+                                children.Controls.Add(ua);
+                                lbl.Text = childApp.surface;
+
+                                // The child item and its flags are kept so PersistChildApp can
+                                // rebuild the same edit form on a later request.
+                                this.ChildAppItem = item;
+                                this.ChildIsView = false;
+                                this.ChildIsNew = false;
+
+                                ua.ReloadControl(this.ChildAppItem, this.ChildIsView, this.ChildIsNew, false);
+
+                                upd.Update();
+                            }
+                            // The dialog open script is registered even when no host placeholder
+                            // was found.
+                            ScriptManager.RegisterStartupScript(this.Page, Page.GetType(), "myChildAppEdit", "$('#modChildApp" + obj + "').modal();", true);
+
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    protected string getTotalFor(string field, string formatString)
+    {
+        decimal total;
+        total = 0;
+        // A field with no entry shows zero, because TryGetValue sets total to 0 when the key is
+        // missing.
+        SurfaceGridTotals.TryGetValue(field, out total);
+        return total.ToString(formatString);
+    }
+
+    protected string getAverageFor(string field, string formatString)
+    {
+        decimal average;
+        average = 0;
+        SurfaceGridAverages.TryGetValue(field, out average);
+        return average.ToString(formatString);
+    }
+
+    private void sumDataTable(DataTable dt)
+    {
+        try
+        {
+            // Keys are copied into a list, because assigning to the dictionary while enumerating
+            // its Keys directly would throw.
+            List<string> keysTotal = new List<string>(SurfaceGridTotals.Keys);
+
+            for (int i = 0; i < dt.Rows.Count; i++)
+            {
+                foreach (string key in keysTotal)
+                {
+                    // DBNull or text values make Convert.ToDecimal throw, and that goes to the
+                    // error redirect. Totals add on top of what is already in the dictionary, so
+                    // the caller must reset them between binds.
+                    if (dt.Columns.Contains(key))
+                        SurfaceGridTotals[key] += Convert.ToDecimal(dt.Rows[i][key]);
+                }
+            }
+
+            if (dt.Rows.Count > 0)
+            {
+                List<string> keysAverage = new List<string>(SurfaceGridAverages.Keys);
+                foreach (string key in keysAverage)
+                    SurfaceGridAverages[key] = SurfaceGridTotals[key] / dt.Rows.Count;
+            }
+        }
+        catch (Exception gex)
+        {
+            exception.HandleException("surface:", MethodInfo.GetCurrentMethod().Name, gex.Message, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+    #endregion
+
+    #region PAGE EVENTS
+
+    protected void Page_Init(object sender, EventArgs e)
+    {
+        if (this.SurfaceApp != null)
+        {
+            
+            // With no item loaded, the form is built from a blank item bound to this surface, so
+            // new-entry mode has its controls on postback.
+            if (this.SurfaceAppItem == null)
+            {
+                oSurfaceItem item = new oSurfaceItem();
+                item.surfaceId = this.SurfaceApp.recId;
+                PopulateSurfaceFormContentType(item);
+            }
+
+            // Batch-edit grids are rebound during Init so their dynamic state exists before
+            // postback data and events are processed.
+            this.RebindChildGridBatchEdit();
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Reflection;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using framework_business;
+using framework_library;
+
+public partial class Admin_Content : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_admin_content content4;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!utils.verifySession("user"))
+                Response.Redirect("/admin", false);
+            else
+                if (!this.Page.IsPostBack)
+                    if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
+                        Response.Redirect("Admin.aspx");
+        }
+        catch (Exception x)
+        {
+            exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, x.Message, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using framework_library;
+using System.Reflection;
+
+using framework_business;
+using framework_library.xControls;
+
+public partial class Admin_ProductBrands : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_admin_productBrands productBrands1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!utils.verifySession("user"))
+                Response.Redirect("/admin", false);
+            else
+                if (!this.Page.IsPostBack)
+                    if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
+                        Response.Redirect("Admin.aspx");
+        }
+        catch (Exception x)
+        {
+            exception.HandleException("Admin_ProductBrands:", MethodBase.GetCurrentMethod().Name, x.Message, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+}

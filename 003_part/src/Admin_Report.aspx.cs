@@ -1,0 +1,33 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using Telerik.Web.UI;
+using framework_library;
+using framework_business;
+
+public partial class Admin_Report : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_admin_report report1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using framework_library;
+using framework_business;
+using framework_business.controls;
+using Telerik.Web.UI;
+
+public partial class Admin_Tasks : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_module_task ucTask;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

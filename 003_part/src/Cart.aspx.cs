@@ -1,0 +1,30 @@
+using System;
+
+using framework_library;
+using System.Web.UI;
+using framework_business;
+using framework_business.controls;
+using Telerik.Web.UI;
+
+public partial class Cart : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_module_cart cart1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using framework_business;
+using framework_library;
+using framework_business.controls;
+using Telerik.Web.UI;
+
+public partial class Medical_Diagnosis : System.Web.UI.Page
+{
+    #region Properties
+
+    protected new System.Web.Profile.DefaultProfile Profile
+    {
+        get { return ( this.Context.Profile as System.Web.Profile.DefaultProfile ); }
+    }
+
+    protected new ASP.global_asax ApplicationInstance
+    {
+        get { return ( this.Context.ApplicationInstance as ASP.global_asax ); }
+    }
+
+    #endregion
+
+    protected controls_medical_diagnosis diagnosis;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Web.Security;
+using framework_library;
+using framework_business;
+
+public partial class Products : System.Web.UI.Page
+{
+    new protected DefaultProfile Profile
+    {
+        get { return (DefaultProfile)Context.Profile; }
+    }
+    new protected global_asax ApplicationInstance
+    {
+        get { return (global_asax)Context.ApplicationInstance; }
+    }
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+    }
+}
