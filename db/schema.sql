@@ -67,6 +67,10 @@ CREATE TABLE pal_Promotion (recId INT AUTO_INCREMENT PRIMARY KEY, caption VARCHA
   isActive TINYINT(1) NOT NULL DEFAULT 1);
 CREATE TABLE pal_PromotionFile (recId INT AUTO_INCREMENT PRIMARY KEY, promotionId INT NOT NULL DEFAULT 0, fileName VARCHAR(200) NOT NULL DEFAULT '',
   path VARCHAR(300) NOT NULL DEFAULT '', isActive TINYINT(1) NOT NULL DEFAULT 1);
+CREATE TABLE pal_MediSwitchResponse (recId INT AUTO_INCREMENT PRIMARY KEY, practiceCode VARCHAR(50) NOT NULL DEFAULT '',
+  responseId VARCHAR(50) NOT NULL DEFAULT '', response TEXT, dateReceived DATETIME NOT NULL DEFAULT '1900-01-01');
+CREATE TABLE pal_LoyaltyMember (recId INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(100) NOT NULL DEFAULT '', surname VARCHAR(100) NOT NULL DEFAULT '',
+  email VARCHAR(200) NOT NULL DEFAULT '', isActive TINYINT(1) NOT NULL DEFAULT 1);
 
 -- The value a data row shows in the pivot: the lookup's display, else the column of its field's type.
 CREATE VIEW v_SurfaceFieldValue AS

@@ -1,4 +1,6 @@
 using System;
+using System.Web.Profile;
+using ASP;
 using System.Web.Security;
 using framework_library;
 using framework_business;

@@ -54,6 +54,11 @@ namespace ASP {
             routes.MapPageRoute("Administration", "admin", "~/Admin_SignIn.aspx");
 
         }
+        private void Application_BeginRequest(object sender, EventArgs e) {
+            // Each request, the hourly self-request among them, arms the timer again once it has run.
+            AddItemToCache(sender, e);
+        }
+
         private void Application_End(object sender, EventArgs e) {
             // Code that runs on application shutdown
 

@@ -291,3 +291,27 @@ namespace framework_business
         public bool isPurged { get; set; }
     }
 }
+
+namespace framework_business
+{
+    /// <summary>A delayed response of the claims switch, as recorded for the practice.</summary>
+    [Serializable]
+    public class oMediSwitchResponse
+    {
+        public int recId { get; set; }
+        public string practiceCode { get; set; } = "";
+        public string responseId { get; set; } = "";
+        public string response { get; set; } = "";
+        public DateTime dateReceived { get; set; } = utils.EmptyDate;
+    }
+
+    [Serializable]
+    public class oLoyaltyMember
+    {
+        public int recId { get; set; }
+        public string name { get; set; } = "";
+        public string surname { get; set; } = "";
+        public string email { get; set; } = "";
+        public bool isActive { get; set; }
+    }
+}

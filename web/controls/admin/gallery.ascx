@@ -1,0 +1,3 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="controls_admin_gallery" %>
+<div class="gallery">
+</div>

@@ -1,0 +1,3 @@
+public partial class controls_admin_promotions : System.Web.UI.UserControl
+{
+}

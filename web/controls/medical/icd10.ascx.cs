@@ -1,0 +1,3 @@
+public partial class controls_medical_icd10 : System.Web.UI.UserControl
+{
+}

@@ -1,0 +1,3 @@
+public partial class controls_medical_procedures : System.Web.UI.UserControl
+{
+}

@@ -1,0 +1,3 @@
+public partial class controls_medical_symptoms : System.Web.UI.UserControl
+{
+}

@@ -1,0 +1,3 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="framework_business.controls.controls_medical_tariffs" %>
+<div class="tariffs">
+</div>

@@ -1,0 +1,4 @@
+public partial class controls_module_medicalPatientQue
+{
+    protected global::System.Web.UI.WebControls.Repeater rptPatientQue;
+}

@@ -1,0 +1,3 @@
+public partial class controls_sales_items : System.Web.UI.UserControl
+{
+}

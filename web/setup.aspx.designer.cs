@@ -1,0 +1,4 @@
+public partial class Admin_Setup
+{
+    protected controls_admin_setup setup1;
+}
