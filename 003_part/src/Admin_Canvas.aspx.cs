@@ -27,6 +27,6 @@ public partial class Admin_Canvas : System.Web.UI.Page
         else
             if (!this.Page.IsPostBack)
                 if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
-                    Response.Redirect("Admin.aspx");
+                    Response.Redirect("Admin.aspx", false);
     }
 }

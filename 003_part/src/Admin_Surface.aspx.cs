@@ -36,7 +36,7 @@ public partial class Admin_Surface : System.Web.UI.Page
             else
                 if (!this.Page.IsPostBack)
                     if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
-                        Response.Redirect("Admin.aspx");
+                        Response.Redirect("Admin.aspx", false);
         }
         catch (Exception x)
         {

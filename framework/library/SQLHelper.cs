@@ -73,9 +73,10 @@ namespace framework_library
                     string name = names[i].Trim();
                     string value = i < vals.Length ? vals[i] : "";
                     string op = "=";
-                    if (value.StartsWith("~"))
+                    string given = new string(value.Skip(1).TakeWhile(c => "<>=!".IndexOf(c) >= 0).ToArray());
+                    if (value.StartsWith("~") && given != "")
                     {
-                        op = new string(value.Substring(1).TakeWhile(c => "<>=!".IndexOf(c) >= 0).ToArray());
+                        op = given;
                         value = value.Substring(1 + op.Length);
                     }
                     PropertyInfo prop = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);

@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
+using System.Configuration;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.IO;
+using System.Net.Configuration;
+using System.Net.Mail;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
@@ -104,6 +107,31 @@ namespace framework_library
                 prop.SetValue(obj, Convert.ChangeType(row[column], target, CultureInfo.InvariantCulture));
             }
             return obj;
+        }
+
+        /// <summary>
+        /// A mail client and a message set up from web.config's system.net/mailSettings/smtp (Mono's SmtpClient does not read it).
+        /// </summary>
+        public static SmtpClient MailClient(out MailMessage message)
+        {
+            SmtpSection section = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            SmtpClient client = new SmtpClient();
+            message = new MailMessage();
+            if (section == null)
+                return client;
+            message.From = new MailAddress(section.From);
+            client.DeliveryMethod = section.DeliveryMethod;
+            if (section.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+            {
+                validateFolder(section.SpecifiedPickupDirectory.PickupDirectoryLocation);
+                client.PickupDirectoryLocation = section.SpecifiedPickupDirectory.PickupDirectoryLocation;
+            }
+            else if (section.Network != null && !string.IsNullOrEmpty(section.Network.Host))
+            {
+                client.Host = section.Network.Host;
+                client.Port = section.Network.Port;
+            }
+            return client;
         }
 
         /// <summary>The whole years, months and days from one date to another.</summary>

@@ -1,0 +1,112 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Web;
+using System.Web.Hosting;
+using System.Xml.Linq;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>The hourly run of Global.asax: armed by a request, fired as the cache fires it (no HttpContext).</summary>
+    [Collection("site")]
+    public class HourlyRunTests
+    {
+        private const string Switch = "http://127.0.0.1:9102/";
+        private const string MailFolder = "/tmp/practice-mail-test";
+
+        private static string Pending()
+        {
+            using (WebClient wc = new WebClient())
+                return wc.DownloadString(Switch + "responses?practice=GLOB-1");
+        }
+
+        /// <summary>
+        /// Hosts a copy of the site whose web.config carries these settings, serves it a request (which arms the timer),
+        /// then removes the timer's item as the cache does when it expires (no HttpContext); returns whether a later
+        /// request armed it again.
+        /// </summary>
+        private static bool ArmAndFire(string responses, string service, string hour)
+        {
+            string site = Path.Combine(Path.GetTempPath(), "hourly-" + Guid.NewGuid().ToString("N"));
+            string web = Path.GetFullPath("../../../../web");
+            Directory.CreateDirectory(Path.Combine(site, "bin"));
+            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                File.Copy(f, Path.Combine(site, "bin", Path.GetFileName(f)));
+            File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(site, "Global.asax"));
+            File.Copy(Path.Combine(web, "connections.config"), Path.Combine(site, "connections.config"));
+            XDocument config = XDocument.Load(Path.Combine(web, "web.config"));
+            foreach (XElement add in config.Descendants("add").Where(a => a.Attribute("key") != null))
+            {
+                string key = (string)add.Attribute("key");
+                if (key == "MediSwitchResponses") add.SetAttributeValue("value", responses);
+                if (key == "MediSwitchService") add.SetAttributeValue("value", service);
+                if (key == "loyaltyEmailHour") add.SetAttributeValue("value", hour);
+            }
+            config.Descendants("specifiedPickupDirectory").Single().SetAttributeValue("pickupDirectoryLocation", MailFolder);
+            config.Save(Path.Combine(site, "web.config"));
+            Runner runner = (Runner)ApplicationHost.CreateApplicationHost(typeof(Runner), "/", site);
+            try { return runner.ArmAndFire(); }
+            finally { Directory.Delete(site, true); }
+        }
+
+        public class Runner : MarshalByRefObject
+        {
+            public bool ArmAndFire()
+            {
+                HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
+                Assert.NotNull(HttpRuntime.Cache["Key"]);
+                HttpRuntime.Cache.Remove("Key");
+                Assert.Null(HttpRuntime.Cache["Key"]);
+                HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
+                return HttpRuntime.Cache["Key"] != null;
+            }
+        }
+
+        [Fact]
+        public void Hourly_run_records_delayed_responses_once_mails_each_loyalty_member_and_asks_the_site_to_arm_it_again()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (WebClient wc = new WebClient())
+                wc.UploadString(Switch + "responses?practice=GLOB-1", "claim " + tag);
+            Db.Insert("INSERT INTO pal_LoyaltyMember (name, email, isActive) VALUES ('Ann', @0, 1), ('Ann again', @0, 1), ('Gone', @1, 0)", tag + "@example.com", tag + "x@example.com");
+            Directory.CreateDirectory(MailFolder);
+            foreach (string f in Directory.GetFiles(MailFolder)) File.Delete(f);
+            string accessLog = Path.GetFullPath("../../../../run/nginx/access.log");
+            long logLength = new FileInfo(accessLog).Length;
+
+            Assert.True(ArmAndFire("1", Switch, DateTime.Now.Hour.ToString()));
+
+            Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM pal_MediSwitchResponse WHERE response = @0", "claim " + tag)));
+            Assert.Equal("", Pending());
+            string[] mails = Directory.GetFiles(MailFolder).Select(File.ReadAllText).ToArray();
+            Assert.Single(mails.Where(m => m.Contains(tag + "@example.com")));
+            Assert.DoesNotContain(mails, m => m.Contains(tag + "x@example.com"));
+            using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                log.Seek(logLength, SeekOrigin.Begin);
+                Assert.Contains("\"POST /home ", new StreamReader(log).ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void Hourly_run_does_nothing_when_turned_off_out_of_hour_or_with_the_switch_offline()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (WebClient wc = new WebClient())
+                wc.UploadString(Switch + "responses?practice=GLOB-1", "held " + tag);
+            Db.Insert("INSERT INTO pal_LoyaltyMember (name, email, isActive) VALUES ('Ben', @0, 1)", tag + "@example.com");
+            Directory.CreateDirectory(MailFolder);
+            ArmAndFire("0", Switch, ((DateTime.Now.Hour + 1) % 24).ToString());
+            ArmAndFire("1", "http://127.0.0.1:9199/", "x");
+            Assert.Contains("held " + tag, Pending());
+            Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM pal_MediSwitchResponse WHERE response = @0", "held " + tag)));
+            Assert.DoesNotContain(Directory.GetFiles(MailFolder).Select(File.ReadAllText), m => m.Contains(tag));
+            ArmAndFire("1", Switch, "x");
+            Assert.Equal("", Pending());
+        }
+    }
+}
