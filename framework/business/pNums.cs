@@ -37,7 +37,8 @@ namespace framework_business
             TCLOB = 35,
             TEMAIL = 36,
             TPASS = 37,
-            NUMBERTOWORDS = 38
+            NUMBERTOWORDS = 38,
+            MULTILIST = 39
         }
 
         public enum UserType { RESPONDENT = 1, Employee = 2, Doctor = 3, Administrator = 4 }
