@@ -44,8 +44,15 @@ CREATE TABLE pal_SurfaceGridAggregate (recId INT AUTO_INCREMENT PRIMARY KEY, sur
 -- Item codes handed out per user: codePrefix followed by the next number.
 CREATE TABLE pal_SurfaceItemCode (recId INT AUTO_INCREMENT PRIMARY KEY, userId INT NOT NULL DEFAULT 0, codePrefix VARCHAR(50) NOT NULL DEFAULT '',
   lastNumber INT NOT NULL DEFAULT 0);
+-- A module: a control a Module field hosts, or (objectName = a model type's full name) the source of a list field's items,
+-- read through its valueField and displayField columns.
 CREATE TABLE pal_Module (recId INT AUTO_INCREMENT PRIMARY KEY, module VARCHAR(100) NOT NULL DEFAULT '', objectName VARCHAR(100) NOT NULL DEFAULT '',
-  isActive TINYINT(1) NOT NULL DEFAULT 1);
+  isActive TINYINT(1) NOT NULL DEFAULT 1, valueField VARCHAR(100) NOT NULL DEFAULT '', displayField VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE pal_SurfaceItemAttachment (recId INT AUTO_INCREMENT PRIMARY KEY, surfaceItemId INT NOT NULL DEFAULT 0,
+  surfaceFieldName VARCHAR(150) NOT NULL DEFAULT '', fileName VARCHAR(300) NOT NULL DEFAULT '', title VARCHAR(200) NOT NULL DEFAULT '',
+  dateCreated DATETIME NOT NULL DEFAULT '1900-01-01');
+CREATE TABLE pal_SurfaceItemNote (recId INT AUTO_INCREMENT PRIMARY KEY, surfaceItemId INT NOT NULL DEFAULT 0, note TEXT,
+  createdBy INT NOT NULL DEFAULT 0, dateCreated DATETIME NOT NULL DEFAULT '1900-01-01');
 
 CREATE TABLE pal_MedicalPatientVisitLog (recId INT AUTO_INCREMENT PRIMARY KEY, surfaceItemId INT NOT NULL DEFAULT 0,
   signInDate DATETIME NOT NULL DEFAULT '1900-01-01', signOutDate DATETIME NOT NULL DEFAULT '1900-01-01');

@@ -595,13 +595,11 @@ public partial class controls_surface_surface : ISurfaceBase
                                     addresstemp = addresstemp + "~6~" + addressMobile.Text;
 
 
-                                // Drops the trailing "~|~" separator so the stored value does not
+                                // Drops the trailing "~|~" separators so the stored value does not
                                 // end with an empty part, e.g. street and city only gives
-                                // "~1~Main~|~~2~Town". The last four characters are compared with
-                                // a three-character marker, so the strip depends on that
-                                // comparison as written.
-                                if (addresstemp.Substring(addresstemp.Length - 4).Equals("~|~") && addresstemp.Length > 4)
-                                    addresstemp = addresstemp.Substring(0, addresstemp.Length - 4);
+                                // "~1~Main~|~~2~Town".
+                                while (addresstemp.Length > 3 && addresstemp.Substring(addresstemp.Length - 3).Equals("~|~"))
+                                    addresstemp = addresstemp.Substring(0, addresstemp.Length - 3);
 
                                 data.surfaceFieldValueChar = addresstemp;
 

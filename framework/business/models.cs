@@ -315,3 +315,29 @@ namespace framework_business
         public bool isActive { get; set; }
     }
 }
+
+namespace framework_business
+{
+    /// <summary>A file attached to a surface item (under upload/attachments/), optionally for one field.</summary>
+    [Serializable]
+    public class oSurfaceItemAttachment
+    {
+        public int recId { get; set; }
+        public int surfaceItemId { get; set; }
+        public string surfaceFieldName { get; set; } = "";
+        public string fileName { get; set; } = "";
+        public string title { get; set; } = "";
+        public DateTime dateCreated { get; set; } = utils.EmptyDate;
+    }
+
+    /// <summary>A note on a surface item.</summary>
+    [Serializable]
+    public class oSurfaceItemNote
+    {
+        public int recId { get; set; }
+        public int surfaceItemId { get; set; }
+        public string note { get; set; } = "";
+        public int createdBy { get; set; }
+        public DateTime dateCreated { get; set; } = utils.EmptyDate;
+    }
+}
