@@ -19,10 +19,16 @@ namespace tests
             return Read(client.GetAsync(Address + path).Result);
         }
 
-        /// <summary>Posts the page's form back (its hidden fields, the given fields, the button's name).</summary>
+        /// <summary>Gets the page, then posts its form back (its hidden fields, the given fields, the button's name).</summary>
         public Site PostBack(string path, Dictionary<string, string> fields)
         {
             Get(path);
+            return Post(path, fields);
+        }
+
+        /// <summary>Posts the form of the page last read back to path.</summary>
+        public Site Post(string path, Dictionary<string, string> fields)
+        {
             Dictionary<string, string> form = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(Body, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                 form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);

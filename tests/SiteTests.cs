@@ -96,6 +96,7 @@ namespace tests
             Assert.Equal("/admin", new Site().Get("/Admin.aspx").Location);
             Assert.Equal("/home", new Site().SignIn(Site.NewUser(3), "pw").Get("/Admin.aspx").Location);
 
+            Db.Scalar("DELETE FROM pal_Surface WHERE name = 'patientinformation'");
             int surface = Db.Insert("INSERT INTO pal_Surface (name) VALUES ('patientinformation')");
             int number = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'PatientInformation_PatientDetails_PatientNumber', 4)", surface);
             int names = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'PatientInformation_PatientDetails_FirstNames', 3)", surface);
@@ -105,9 +106,9 @@ namespace tests
             for (int i = 0; i < 2; i++)
             {
                 items[i] = Db.Insert("INSERT INTO pal_SurfaceItem (surfaceId) VALUES (@0)", surface);
-                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldValueNum) VALUES (@0, @1, @2)", items[i], number, 7000 + i);
-                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldValueChar) VALUES (@0, @1, @2)", items[i], names, "Name" + i + tag);
-                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldValueChar) VALUES (@0, @1, 'Surname')", items[i], surname);
+                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueNum) VALUES (@3, @0, @1, @2)", items[i], number, 7000 + i, surface);
+                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueChar) VALUES (@3, @0, @1, @2)", items[i], names, "Name" + i + tag, surface);
+                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueChar) VALUES (@2, @0, @1, 'Surname')", items[i], surname, surface);
             }
             Db.Insert("INSERT INTO pal_MedicalPatientVisitLog (surfaceItemId, signInDate) VALUES (@0, NOW())", items[0]);
             Db.Insert("INSERT INTO pal_MedicalPatientVisitLog (surfaceItemId, signInDate, signOutDate) VALUES (@0, NOW(), NOW())", items[1]);
@@ -119,6 +120,8 @@ namespace tests
             string target = Regex.Matches(body, "patientQue1\\$rptPatientQue\\$ctl\\d+\\$lnkView").Cast<Match>().Last().Value;
             admin.PostBack("/Admin.aspx", new Dictionary<string, string> { { "__EVENTTARGET", target } });
             Assert.Equal("/pages/patientinformation", admin.Location);
+            admin.Get(admin.Location);
+            Assert.Contains("value=\"Name0" + tag + "\" name=\"surface" + surface + "$PatientInformation_PatientDetails_FirstNames\"", admin.Body);
         }
 
         private static readonly string[] PermissionPages = { "Admin_Campaigns", "Admin_Canvas", "Admin_Content", "Admin_Gallery",

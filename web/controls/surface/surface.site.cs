@@ -59,13 +59,23 @@ public partial class controls_surface_surface : ISurfaceBase
 
     private Dictionary<string, decimal> SurfaceGridTotals
     {
-        get { return (Dictionary<string, decimal>)ViewState["SurfaceGridTotals"] ?? new Dictionary<string, decimal>(); }
+        get
+        {
+            if (ViewState["SurfaceGridTotals"] == null)
+                ViewState["SurfaceGridTotals"] = new Dictionary<string, decimal>();
+            return (Dictionary<string, decimal>)ViewState["SurfaceGridTotals"];
+        }
         set { ViewState["SurfaceGridTotals"] = value; }
     }
 
     private Dictionary<string, decimal> SurfaceGridAverages
     {
-        get { return (Dictionary<string, decimal>)ViewState["SurfaceGridAverages"] ?? new Dictionary<string, decimal>(); }
+        get
+        {
+            if (ViewState["SurfaceGridAverages"] == null)
+                ViewState["SurfaceGridAverages"] = new Dictionary<string, decimal>();
+            return (Dictionary<string, decimal>)ViewState["SurfaceGridAverages"];
+        }
         set { ViewState["SurfaceGridAverages"] = value; }
     }
 
