@@ -11,56 +11,66 @@ namespace framework_business
         public oSurface SurfaceApp
         {
             get { return (oSurface)ViewState["SurfaceApp"]; }
-            set { ViewState["SurfaceApp"] = value; }
+            set { Keep("SurfaceApp", value); }
         }
 
         public oSurfaceItem SurfaceAppItem
         {
             get { return (oSurfaceItem)ViewState["SurfaceAppItem"]; }
-            set { ViewState["SurfaceAppItem"] = value; }
+            set { Keep("SurfaceAppItem", value); }
         }
 
         public int SurfaceAppItemId
         {
             get { return (int)(ViewState["SurfaceAppItemId"] ?? 0); }
-            set { ViewState["SurfaceAppItemId"] = value; }
+            set { Keep("SurfaceAppItemId", value); }
         }
 
         public int ParentSurfaceItemId
         {
             get { return (int)(ViewState["ParentSurfaceItemId"] ?? 0); }
-            set { ViewState["ParentSurfaceItemId"] = value; }
+            set { Keep("ParentSurfaceItemId", value); }
         }
 
         public int ParentSurfaceId
         {
             get { return (int)(ViewState["ParentSurfaceId"] ?? 0); }
-            set { ViewState["ParentSurfaceId"] = value; }
+            set { Keep("ParentSurfaceId", value); }
         }
 
         public bool IsClone
         {
             get { return (bool)(ViewState["IsClone"] ?? false); }
-            set { ViewState["IsClone"] = value; }
+            set { Keep("IsClone", value); }
         }
 
         public bool IsChildSurface
         {
             get { return (bool)(ViewState["IsChildSurface"] ?? false); }
-            set { ViewState["IsChildSurface"] = value; }
+            set { Keep("IsChildSurface", value); }
         }
 
         public bool IsSubChildSurface
         {
             get { return (bool)(ViewState["IsSubChildSurface"] ?? false); }
-            set { ViewState["IsSubChildSurface"] = value; }
+            set { Keep("IsSubChildSurface", value); }
         }
 
         /// <summary>Rows a child grid shows (the relational value of its parent field); 0 = all.</summary>
         protected int RowLimit
         {
             get { return (int)(ViewState["RowLimit"] ?? 0); }
-            set { ViewState["RowLimit"] = value; }
+            set { Keep("RowLimit", value); }
+        }
+
+        /// <summary>
+        /// Keeps a value in the view state, marked to be saved even when it is set before the control tracks its view
+        /// state (as when a host sets it on a control it has just loaded), so it comes back on the postback.
+        /// </summary>
+        private void Keep(string key, object value)
+        {
+            ViewState[key] = value;
+            ViewState.SetItemDirty(key, true);
         }
 
         public abstract void ReloadControl(oSurfaceItem item, bool isView, bool isNew, bool isPersisting = false);

@@ -166,7 +166,7 @@ public partial class controls_surface_surface
             {
                 case 3: case 4: case 5: case 7: case 14:
                     if (t == 4 && f.surfaceFieldName == parentItemField)
-                        return Wrap(f, false, string.Format("<asp:TextBox ID=\"{0}\" runat=\"server\" style=\"display:none\" />", P(f)));
+                        return ""; // its TextBox is added by OnInit: an ID that names a member can't be a markup control
                     c.AppendFormat("<asp:TextBox ID=\"{0}\" runat=\"server\" CssClass=\"form-control\"{1} />", P(f), t == 7 ? " placeholder=\"dd/MM/yyyy\"" : "");
                     break;
                 case 6:

@@ -292,11 +292,21 @@ public partial class controls_surface_surface : ISurfaceBase
         oSurfaceItem item = LoadItem(itemId);
         if (item == null)
             return;
+        OpenChild(item, isView, false);
+    }
+
+    /// <summary>Puts the child item into the child dialog (PersistChildApp) and shows it there in its view or form.</summary>
+    private void OpenChild(oSurfaceItem item, bool isView, bool isNew)
+    {
         ChildAppItem = item;
         ChildIsView = isView;
-        ChildIsNew = false;
+        ChildIsNew = isNew;
         ChildIsClone = false;
         PersistChildApp();
+        PlaceHolder dialog = Parent.FindControl("plcChildApp" + (IsChildSurface ? "Sub" : "")) as PlaceHolder;
+        ISurfaceBase child = dialog == null ? null : dialog.Controls.OfType<ISurfaceBase>().FirstOrDefault();
+        if (child != null)
+            child.ReloadControl(item, isView, isNew);
         ScriptManager.RegisterStartupScript(Page, Page.GetType(), "myChildAppEdit", "$('#modChildApp" + (IsChildSurface ? "Sub" : "") + "').modal();", true);
     }
 
@@ -314,12 +324,7 @@ public partial class controls_surface_surface : ISurfaceBase
         {
             oSurfaceItem item = new oSurfaceItem();
             item.surfaceId = child.recId;
-            ChildAppItem = item;
-            ChildIsView = false;
-            ChildIsNew = true;
-            ChildIsClone = false;
-            PersistChildApp();
-            ScriptManager.RegisterStartupScript(Page, Page.GetType(), "myChildAppNew", "$('#modChildApp" + (IsChildSurface ? "Sub" : "") + "').modal();", true);
+            OpenChild(item, false, true);
         }
     }
 

@@ -146,6 +146,14 @@ public partial class controls_surface_surface : ISurfaceBase
         foreach (Panel panel in new[] { pnlSurfaceGrid, pnlSurfaceForm, pnlSurfaceView })
             panel.Visible = panel.ID == panelName;
         bool grid = panelName == "pnlSurfaceGrid";
+        if (grid && ChildAppItem != null)
+        {
+            // leaving the item closes its child dialog
+            ChildAppItem = null;
+            PlaceHolder dialog = Parent == null ? null : Parent.FindControl("plcChildApp" + (IsChildSurface ? "Sub" : "")) as PlaceHolder;
+            if (dialog != null)
+                dialog.Controls.Clear();
+        }
         lnkBack.Visible = !grid;
         lnkRefresh.Visible = !grid;
         if (grid)
@@ -355,6 +363,30 @@ public partial class controls_surface_surface : ISurfaceBase
     #endregion
 
     #region handlers
+
+    /// <summary>
+    /// Adds the hidden TextBox "ParentSurfaceItemId" that the save code fills with a child's parent (its ID names a member
+    /// of this class, so the markup can't hold it) when the surface has that field.
+    /// </summary>
+    protected override void OnInit(EventArgs e)
+    {
+        if (SurfaceApp != null && xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldName", SurfaceApp.recId + ",ParentSurfaceItemId", "", "pal_", false).Count > 0)
+        {
+            TextBox parent = new TextBox();
+            parent.ID = "ParentSurfaceItemId";
+            parent.Style.Add("display", "none");
+            pnlSurfaceForm.Controls.Add(parent);
+        }
+        base.OnInit(e);
+    }
+
+    /// <summary>A child saved in the dialog during this request shows in the open item's child grid.</summary>
+    protected override void OnPreRender(EventArgs e)
+    {
+        if (IsPostBack && ChildAppItem != null && pnlSurfaceForm.Visible && SurfaceAppItemId > 0)
+            BindChildGrid(ChildAppItem.surfaceId);
+        base.OnPreRender(e);
+    }
 
     protected void btnNew_Click(object sender, EventArgs e)
     {
