@@ -28,7 +28,7 @@ public partial class controls_surface_surface
         private static readonly int[] layoutTypes = { 1, 2, 11, 12, 13, 16, 24 };       // no value of their own
         private static readonly int[] nonPivotTypes = { 1, 2, 11, 12, 13, 16, 24, 28 };  // no grid column or filter
         private static readonly string[] addressParts = { "Street", "City", "Province", "Postal code", "Country", "Mobile" };
-        private const string imageStyle = "width:200px;height:150px;background-size:contain;background-repeat:no-repeat";
+        private const string imageStyle = "width:200px;height:150px;background-size:contain;background-repeat:no-repeat;";
         private const string parentItemField = "ParentSurfaceItemId";
 
         private readonly oSurface surface;
@@ -252,7 +252,9 @@ public partial class controls_surface_surface
         private string RelatedField(oSurfaceField f, string n)
         {
             StringBuilder c = new StringBuilder();
-            c.AppendFormat("<span id=\"{0}\" runat=\"server\"><label>{1}</label>", Id("srt" + n), Html(f.surfaceFieldDisplay));
+            // its label and value (filled while the form is populated) stand in the form, not in the view
+            c.AppendFormat("<span id=\"{0}\" runat=\"server\"><asp:Label ID=\"{1}\" runat=\"server\" CssClass=\"surface-view-label\" Text={2} />: <asp:Label ID=\"{3}\" runat=\"server\" />",
+                Id("srt" + n), Id("lbl" + n + "Label"), Attr(Html(f.surfaceFieldDisplay)), Id("lbl" + n + "Value"));
             oSurfaceField shown = f.relationalFields > 0 ? Rows<oSurfaceField>("recId", f.relationalFields.ToString()).FirstOrDefault() : null;
             int shownType = shown == null ? 0 : shown.surfaceFieldTypeId;
             if (shownType == 17)
@@ -314,6 +316,8 @@ public partial class controls_surface_surface
         private string ViewField(oSurfaceField f)
         {
             string n = N(f);
+            if (f.surfaceFieldTypeId == 10)
+                return "";
             if (f.surfaceFieldTypeId == 11)
             {
                 oSurface child = ChildSurface(f);

@@ -297,6 +297,8 @@ public partial class controls_surface_surface : ISurfaceBase
         ArrayList values = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId", item.recId.ToString(), "recId", "pal_", false);
         foreach (oSurfaceField field in ActiveFields(item.surfaceId))
         {
+            if (field.surfaceFieldTypeId == (int)pNums.FieldType.RelatedOrValueSurfaceField)
+                continue; // filled, in the form, from the field it shows
             Label label = (Label)pnlSurfaceView.FindControl("lbl" + field.surfaceFieldName + "Label");
             Label value = (Label)pnlSurfaceView.FindControl("lbl" + field.surfaceFieldName + "Value");
             if (label == null || value == null)
@@ -385,7 +387,21 @@ public partial class controls_surface_surface : ISurfaceBase
     {
         if (IsPostBack && ChildAppItem != null && pnlSurfaceForm.Visible && SurfaceAppItemId > 0)
             BindChildGrid(ChildAppItem.surfaceId);
+        if (SurfaceApp != null && SurfaceAppItemId > 0 && (pnlSurfaceForm.Visible || pnlSurfaceView.Visible))
+            ReloadModules(pnlSurfaceView.Visible);
         base.OnPreRender(e);
+    }
+
+    /// <summary>Shows the open item in the module controls (ISurfaceControlBase) that the surface's Module fields host.</summary>
+    private void ReloadModules(bool readOnly)
+    {
+        foreach (oSurfaceField field in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", SurfaceApp.recId + ",1," + (int)pNums.FieldType.Module, "sequence", "pal_", false))
+            foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", field.controlledValue, "", "pal_", false))
+            {
+                ISurfaceControlBase control = FindControl(module.objectName + field.surfaceFieldName) as ISurfaceControlBase;
+                if (control != null)
+                    control.ReloadControl(new oSurfaceFieldData { surfaceId = SurfaceApp.recId, surfaceItemId = SurfaceAppItemId, surfaceFieldID = field.recId }, field.alternateView, readOnly);
+            }
     }
 
     protected void btnNew_Click(object sender, EventArgs e)
