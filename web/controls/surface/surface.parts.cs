@@ -289,6 +289,9 @@ public partial class controls_surface_surface : ISurfaceBase
     /// <summary>Opens a child item in the child dialog (for view or edit).</summary>
     private void EditChild(int itemId, RepeaterItem row, bool isView)
     {
+        // already open (the dialog's own binding of the child grid comes back here)
+        if (ChildAppItem != null && ChildAppItem.recId == itemId && ChildIsView == isView)
+            return;
         oSurfaceItem item = LoadItem(itemId);
         if (item == null)
             return;
@@ -349,7 +352,8 @@ public partial class controls_surface_surface : ISurfaceBase
             list.Items.Clear();
             foreach (DataRow row in children.Rows)
             {
-                string text = children.Columns.Count > 1 ? string.Join(" ", row.ItemArray.Skip(1).Select(v => v.ToString()).Where(v => v != "").Take(3)) : "";
+                string text = string.Join(" ", children.Columns.Cast<DataColumn>().Where(c => c.ColumnName != "itemID" && c.ColumnName != "ParentSurfaceItemId")
+                    .Select(c => row[c].ToString()).Where(v => v != "").Take(3));
                 list.Items.Add(new ListItem(text == "" ? row["itemID"].ToString() : text, row["itemID"].ToString()));
             }
         }
