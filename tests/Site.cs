@@ -26,15 +26,22 @@ namespace tests
             return Post(path, fields);
         }
 
-        /// <summary>Posts the form of the page last read back to path.</summary>
-        public Site Post(string path, Dictionary<string, string> fields)
+        /// <summary>Posts the form of the page last read back to path, with files (field name, file name, content) as a multipart form.</summary>
+        public Site Post(string path, Dictionary<string, string> fields, params Tuple<string, string, byte[]>[] files)
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(Body, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                 form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
             foreach (KeyValuePair<string, string> f in fields)
                 form[f.Key] = f.Value;
-            return Read(client.PostAsync(Address + path, new FormUrlEncodedContent(form)).Result);
+            if (files.Length == 0)
+                return Read(client.PostAsync(Address + path, new FormUrlEncodedContent(form)).Result);
+            MultipartFormDataContent multipart = new MultipartFormDataContent();
+            foreach (KeyValuePair<string, string> f in form)
+                multipart.Add(new StringContent(f.Value), f.Key);
+            foreach (Tuple<string, string, byte[]> file in files)
+                multipart.Add(new ByteArrayContent(file.Item3), file.Item1, file.Item2);
+            return Read(client.PostAsync(Address + path, multipart).Result);
         }
 
         public Site SignIn(string email, string password)
