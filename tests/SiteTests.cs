@@ -26,11 +26,14 @@ namespace tests
         [InlineData("/product/x", "Products")]
         [InlineData("/media/x", "Media")]
         [InlineData("/article/x", "Media")]
+        [InlineData("/pages/no-such-page", "Canvas")]
         public void Routes_reach_their_pages(string path, string marker)
         {
-            Site site = new Site().Get(path);
+            Site site = path.StartsWith("/pages/") ? new Site().SignIn("admin@example.com", "admin").Get(path) : new Site().Get(path);
             Assert.Equal(HttpStatusCode.OK, site.Status);
             Assert.Matches("<title>\\s*" + marker + "\\s*</title>", site.Body);
+            if (marker == "Canvas")
+                Assert.Contains("There is no page", site.Body);
         }
 
         [Fact]

@@ -279,6 +279,22 @@ namespace tests
         }
 
         [Fact]
+        public void Opening_a_patient_fills_the_age_from_the_birth_date_and_the_patient_type_from_the_age()
+        {
+            TestSurface s = new TestSurface();
+            int born = s.Field("PatientInformation_PatientDetails_DateofBirth", 7);
+            s.Field("PatientInformation_PatientDetails_Age", 4);
+            s.Field("PatientType_PatientType_PatientType", 6, "lookupCategory", s.Id * 10);
+            Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (@0, 'Child'), (@0, 'Adult')", s.Id * 10);
+            int item = Db.Insert("INSERT INTO pal_SurfaceItem (surfaceId) VALUES (@0)", s.Id);
+            Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueDate) VALUES (@0, @1, @2, @3)", s.Id, item, born, DateTime.Today.AddYears(-40));
+            s.Site.Get(s.Path);
+            s.Post(None, s.RowCommand("Edit", 0));
+            Assert.Equal("40", s.Value("PatientInformation_PatientDetails_Age"));
+            Assert.Matches("<option selected=\"selected\" value=\"\\d+\">Adult</option>", s.Site.Body);
+        }
+
+        [Fact]
         public void Age_counts_whole_years_across_a_birthday()
         {
             Assert.Equal(29, utils.FormatAge(new DateTime(1990, 6, 15), new DateTime(2020, 6, 14)).years);
