@@ -4,14 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Web;
+using System.Web.Caching;
 using System.Web.Hosting;
 using System.Xml.Linq;
 using Xunit;
 
 namespace tests
 {
-    /// <summary>The hourly run of Global.asax: armed by a request, fired as the cache fires it (no HttpContext).</summary>
+    /// <summary>The hourly run of Global.asax: armed by a request, fired as the cache's timer fires it, by an item that expires.</summary>
     [Collection("site")]
     public class HourlyRunTests
     {
@@ -25,9 +27,9 @@ namespace tests
         }
 
         /// <summary>
-        /// Hosts a copy of the site whose web.config carries these settings, serves it a request (which arms the timer),
-        /// then removes the timer's item as the cache does when it expires (no HttpContext); returns whether a later
-        /// request armed it again.
+        /// Hosts a copy of the site whose web.config carries these settings, arms the timer with the callback that
+        /// AddItemToCache makes on an item that expires in a second, lets the cache's own timer fire it, waits for the run's
+        /// self-request, then returns whether the next request armed the timer again.
         /// </summary>
         private static bool ArmAndFire(string responses, string service, string hour)
         {
@@ -49,18 +51,31 @@ namespace tests
             config.Descendants("specifiedPickupDirectory").Single().SetAttributeValue("pickupDirectoryLocation", MailFolder);
             config.Save(Path.Combine(site, "web.config"));
             Runner runner = (Runner)ApplicationHost.CreateApplicationHost(typeof(Runner), "/", site);
-            try { return runner.ArmAndFire(); }
+            try { return runner.ArmAndFire(Path.GetFullPath("../../../../run/nginx/access.log")); }
             finally { Directory.Delete(site, true); }
         }
 
         public class Runner : MarshalByRefObject
         {
-            public bool ArmAndFire()
+            public bool ArmAndFire(string accessLog)
             {
+                long logLength = new FileInfo(accessLog).Length;
+                HttpContext.Current = new HttpContext(new SimpleWorkerRequest("home", "", new StringWriter()));
+                HttpRuntime.Cache.Insert("Key", "");
+                ASP.global_asax app = new ASP.global_asax();
+                app.AddItemToCache(null, EventArgs.Empty);
+                HttpContext.Current = null;
+                CacheItemRemovedCallback onRemove = (CacheItemRemovedCallback)typeof(ASP.global_asax).GetField("onRemove", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+                HttpRuntime.Cache.Insert("Key", "Value", null, DateTime.Now.AddSeconds(1), Cache.NoSlidingExpiration, CacheItemPriority.AboveNormal, onRemove);
                 HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
-                Assert.NotNull(HttpRuntime.Cache["Key"]);
-                HttpRuntime.Cache.Remove("Key");
-                Assert.Null(HttpRuntime.Cache["Key"]);
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        log.Seek(logLength, SeekOrigin.Begin);
+                        return new StreamReader(log).ReadToEnd().Contains("\"POST /home ");
+                    }
+                }, TimeSpan.FromSeconds(90)));
                 HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
                 return HttpRuntime.Cache["Key"] != null;
             }
@@ -75,9 +90,6 @@ namespace tests
             Db.Insert("INSERT INTO pal_LoyaltyMember (name, email, isActive) VALUES ('Ann', @0, 1), ('Ann again', @0, 1), ('Gone', @1, 0)", tag + "@example.com", tag + "x@example.com");
             Directory.CreateDirectory(MailFolder);
             foreach (string f in Directory.GetFiles(MailFolder)) File.Delete(f);
-            string accessLog = Path.GetFullPath("../../../../run/nginx/access.log");
-            long logLength = new FileInfo(accessLog).Length;
-
             Assert.True(ArmAndFire("1", Switch, DateTime.Now.Hour.ToString()));
 
             Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM pal_MediSwitchResponse WHERE response = @0", "claim " + tag)));
@@ -85,11 +97,6 @@ namespace tests
             string[] mails = Directory.GetFiles(MailFolder).Select(File.ReadAllText).ToArray();
             Assert.Single(mails.Where(m => m.Contains(tag + "@example.com")));
             Assert.DoesNotContain(mails, m => m.Contains(tag + "x@example.com"));
-            using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                log.Seek(logLength, SeekOrigin.Begin);
-                Assert.Contains("\"POST /home ", new StreamReader(log).ReadToEnd());
-            }
         }
 
         [Fact]

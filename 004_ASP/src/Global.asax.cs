@@ -159,7 +159,9 @@ namespace ASP {
         /// runs per cache.
         /// </summary>
         public void AddItemToCache(object sender, EventArgs e) {
-            onRemove = new System.Web.Caching.CacheItemRemovedCallback(RemovedCallback);
+            // Mono calls this for an expired item while it holds the cache's lock, so the run goes to the thread pool:
+            // there it can read the cache, and the site can serve its self-request.
+            onRemove = (k, v, r) => System.Threading.ThreadPool.QueueUserWorkItem(_ => RemovedCallback(k, v, r));
             if (HttpContext.Current.Cache[DummyCacheItemKey] == null) {
                 HttpContext.Current.Cache.Add(
                 DummyCacheItemKey, // Key 
