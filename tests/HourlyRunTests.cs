@@ -60,6 +60,8 @@ namespace tests
             public bool ArmAndFire(string accessLog)
             {
                 long logLength = new FileInfo(accessLog).Length;
+                // With the key taken, AddItemToCache only makes its callback; that callback goes on an item that expires
+                // in a second, so the cache's timer fires it as it fires the hourly one.
                 HttpContext.Current = new HttpContext(new SimpleWorkerRequest("home", "", new StringWriter()));
                 HttpRuntime.Cache.Insert("Key", "");
                 ASP.global_asax app = new ASP.global_asax();
@@ -68,8 +70,10 @@ namespace tests
                 CacheItemRemovedCallback onRemove = (CacheItemRemovedCallback)typeof(ASP.global_asax).GetField("onRemove", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
                 HttpRuntime.Cache.Insert("Key", "Value", null, DateTime.Now.AddSeconds(1), Cache.NoSlidingExpiration, CacheItemPriority.AboveNormal, onRemove);
                 HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
+                // the run ends with its self-request
                 Assert.True(SpinWait.SpinUntil(() =>
                 {
+                    Thread.Sleep(100);
                     using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         log.Seek(logLength, SeekOrigin.Begin);
