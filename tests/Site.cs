@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace tests
@@ -42,6 +43,12 @@ namespace tests
             foreach (Tuple<string, string, byte[]> file in files)
                 multipart.Add(new ByteArrayContent(file.Item3), file.Item1, file.Item2);
             return Read(client.PostAsync(Address + path, multipart).Result);
+        }
+
+        /// <summary>Posts JSON to path, as a page's script calls its page methods.</summary>
+        public Site PostJson(string path, string json)
+        {
+            return Read(client.PostAsync(Address + path, new StringContent(json, Encoding.UTF8, "application/json")).Result);
         }
 
         public Site SignIn(string email, string password)

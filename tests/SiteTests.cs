@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -91,6 +94,33 @@ namespace tests
             Assert.DoesNotContain("id=\"divAddTask\"", new Site().SignIn(Site.NewUser(1), "pw").Get("/home").Body);
             doctor.PostBack("/home", new Dictionary<string, string> { { "__EVENTTARGET", "btnAddTask" } });
             Assert.Contains("CaptureSnapshot('canvas-1_tmp", doctor.Body);
+        }
+
+        [Fact]
+        public void Add_task_keeps_the_snapshot_its_script_sends_as_the_tasks_image()
+        {
+            Db.Scalar("DELETE FROM pal_Module WHERE module LIKE 'Tasks%'");
+            Db.Insert("INSERT INTO pal_Module (module, isActive) VALUES ('Tasks', 1)");
+            byte[] png;
+            using (Bitmap bitmap = new Bitmap(3, 2))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                bitmap.Save(stream, ImageFormat.Png);
+                png = stream.ToArray();
+            }
+            string send = "{\"image\":\"" + Convert.ToBase64String(png) + "\"}";
+            string folder = Path.GetFullPath("../../../../web/upload/tasks/");
+            Func<int> files = () => Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
+
+            int before = files();
+            Site doctor = new Site().SignIn(Site.NewUser(3), "pw");
+            Assert.Equal(HttpStatusCode.OK, doctor.PostJson("/Default.aspx/SaveSnapshot", send).Status);
+            Assert.Equal(before, files());
+
+            doctor.PostBack("/home", new Dictionary<string, string> { { "__EVENTTARGET", "btnAddTask" } });
+            string name = Regex.Match(doctor.Body, "CaptureSnapshot\\('([^']+)'\\)").Groups[1].Value;
+            Assert.Equal(HttpStatusCode.OK, doctor.PostJson("/Default.aspx/SaveSnapshot", send).Status);
+            Assert.Equal(png, File.ReadAllBytes(folder + name + ".png"));
         }
 
         [Fact]

@@ -5,10 +5,11 @@
 <head runat="server">
     <meta charset="utf-8" />
     <title>Home</title>
+    <script src="/scripts/snapshot.js"></script>
 </head>
 <body>
     <form id="form1" runat="server">
-        <asp:ScriptManager ID="ScriptManager1" runat="server" />
+        <asp:ScriptManager ID="ScriptManager1" runat="server" EnablePageMethods="true" />
         <h1>Home</h1>
         <asp:UpdatePanel ID="upAddTask" runat="server">
             <ContentTemplate>

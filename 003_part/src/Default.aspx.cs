@@ -236,4 +236,17 @@ public partial class _Default : System.Web.UI.Page
             Response.Redirect("/error", false);
         }
     }
+
+    // CaptureSnapshot (scripts/snapshot.js) sends the page's picture here: the PNG, base64, kept as the new task's temporary image
+    [System.Web.Services.WebMethod(EnableSession = true)]
+    public static void SaveSnapshot(String image)
+    {
+        HttpContext context = HttpContext.Current;
+        if (context.Session["overlaySnapshotName"] == null)
+            return;
+
+        String folder = context.Server.MapPath(taskImagePath);
+        utils.validateFolder(folder);
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, context.Session["overlaySnapshotName"] + ".png"), Convert.FromBase64String(image));
+    }
 }
