@@ -55,12 +55,13 @@ namespace tests
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             Db.Insert("INSERT INTO pal_Banner (bannerTypeId, title, fileName, sequence) VALUES (1, 'b', @0, 1)", tag + ".jpg");
             Db.Insert("INSERT INTO pal_Content (title, contentHTML) VALUES ('Home body', @0)", "<p>" + tag + " {WebAddress} <img src=\"{Image Shoulder Conditions}\"></p>");
+            Db.Insert("INSERT INTO pal_Content (title, contentHTML) VALUES ('Home top', @0)", "<p>" + tag + "top</p>");
             Db.Insert("INSERT INTO pal_Gallery (title, fileName, pictureTypeId) VALUES ('Home Shoulder Conditions', @0, 1)", tag + "s.jpg");
             int full = Db.Insert("INSERT INTO pal_Promotion (caption, layoutTypeId, startDate, endDate) VALUES (@0, 1, NOW() - INTERVAL 1 DAY, NOW() + INTERVAL 1 DAY)", tag + "full");
             Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', @1)", full, tag + "full.jpg");
             int old = Db.Insert("INSERT INTO pal_Promotion (caption, layoutTypeId, startDate, endDate) VALUES (@0, 1, NOW() - INTERVAL 9 DAY, NOW() - INTERVAL 1 DAY)", tag + "old");
             int dbl = Db.Insert("INSERT INTO pal_Promotion (caption, layoutTypeId, startDate, endDate) VALUES (@0, 2, NOW() - INTERVAL 1 DAY, NOW() + INTERVAL 1 DAY)", tag + "double");
-            Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', 'd1.jpg'), (@0, 'b', 'd2.jpg')", dbl);
+            Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', 'd1.jpg'), (@0, 'b', 'd2.jpg'), (@0, 'c', 'd3.jpg')", dbl);
 
             string body = new Site().Get("/home").Body;
             Assert.Contains("/upload/banner/" + tag + ".jpg", body);
@@ -68,6 +69,8 @@ namespace tests
             Assert.Contains("/upload/promotion/" + tag + "full.jpg", body);
             Assert.DoesNotContain(tag + "old", body);
             Assert.Matches("<div class=\"row\">\\s*<div class=\"col-md-6\">\\s*<img src=\"/upload/promotion/d1.jpg\"[^>]*>\\s*</div>\\s*<div class=\"col-md-6\">", body);
+            Assert.Matches("<div class=\"row\">\\s*<div class=\"col-md-6\">\\s*<img src=\"/upload/promotion/d3.jpg\"[^>]*>\\s*</div>\\s*</div>\\s*(<div class=\"row\"><div class=\"col-md-12|</div>)", body);
+            Assert.Matches("<span id=\"lblHomeTop\"><p>" + tag + "top</p></span>", body);
         }
 
         [Fact]
@@ -76,7 +79,9 @@ namespace tests
             try
             {
                 SetSetup("GLOB-1", false, "/secure");
-                Assert.Equal("/secure/admin", new Site().Get("/home").Location);
+                Site visitor = new Site().Get("/home");
+                Assert.Equal("/secure/admin", visitor.Location);
+                Assert.DoesNotContain("<form", visitor.Body);
                 Site admin = new Site().SignIn("admin@example.com", "admin");
                 Assert.Equal(HttpStatusCode.OK, admin.Get("/home").Status);
             }
@@ -126,8 +131,10 @@ namespace tests
         [Fact]
         public void Admin_page_lists_the_open_visits_and_view_opens_the_patient()
         {
-            Assert.Equal("/admin", new Site().Get("/Admin.aspx").Location);
-            Assert.Equal("/home", new Site().SignIn(Site.NewUser(3), "pw").Get("/Admin.aspx").Location);
+            Site nobody = new Site().Get("/Admin.aspx"), doctor = new Site().SignIn(Site.NewUser(3), "pw").Get("/Admin.aspx");
+            Assert.Equal("/admin", nobody.Location);
+            Assert.Equal("/home", doctor.Location);
+            Assert.DoesNotContain("<form", nobody.Body + doctor.Body);
 
             Db.Scalar("DELETE FROM pal_Surface WHERE name = 'patientinformation'");
             int surface = Db.Insert("INSERT INTO pal_Surface (name) VALUES ('patientinformation')");
@@ -174,7 +181,10 @@ namespace tests
             {
                 Assert.Equal(page + " 200", page + " " + (int)allowed.Get("/" + page + ".aspx").Status);
                 Assert.Equal(page + " Admin.aspx", page + " " + other.Get("/" + page + ".aspx").Location.Split('/').Last());
+                Assert.DoesNotContain("<form", other.Body);
+                Assert.Equal(page + " Admin.aspx", page + " " + other.Post("/" + page + ".aspx", new Dictionary<string, string> { { "__EVENTTARGET", "" } }).Location.Split('/').Last());
                 Assert.Equal(page + " /admin", page + " " + nobody.Get("/" + page + ".aspx").Location);
+                Assert.DoesNotContain("<form", nobody.Body);
             }
             Assert.Equal(HttpStatusCode.OK, other.Get("/Admin_Support.aspx").Status);
             Assert.Equal("/admin", nobody.Get("/Admin_Support.aspx").Location);
@@ -203,7 +213,7 @@ namespace tests
             Assert.Equal("/admin", new Site().SignIn(Site.NewUser(4), "pw").Get("/setup.aspx?view=licence").Location);
         }
 
-        /// <summary>A STUD-1 document report: a student surface and a child surface of documents with a Yes/No/N/A lookup.</summary>
+        /// <summary>A STUD-1 document report: a student surface and two child surfaces (documents, papers) with a Yes/No/N/A lookup.</summary>
         private static int MakeDocumentReport(string reportName, bool withStatus)
         {
             int main = Db.Insert("INSERT INTO pal_Surface (name) VALUES ('students')");
@@ -211,6 +221,9 @@ namespace tests
             int child = Db.Insert("INSERT INTO pal_Surface (name) VALUES ('documents')");
             int parent = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'ParentSurfaceItemId', 4)", child);
             int doc = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'Consent', 9)", child);
+            int child2 = Db.Insert("INSERT INTO pal_Surface (name) VALUES ('papers')");
+            int parent2 = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'ParentSurfaceItemId', 4)", child2);
+            int medical = Db.Insert("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldName, surfaceFieldTypeId) VALUES (@0, 'Medical', 9)", child2);
             int yes = Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (90, 'Yes')");
             int no = Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (90, 'No')");
             foreach (int lookup in new[] { yes, no })
@@ -220,12 +233,16 @@ namespace tests
                 int document = Db.Insert("INSERT INTO pal_SurfaceItem (surfaceId) VALUES (@0)", child);
                 Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldValueNum) VALUES (@0, @1, @2)", document, parent, student);
                 Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldLookupID) VALUES (@0, @1, @2)", document, doc, lookup);
+                int paper = Db.Insert("INSERT INTO pal_SurfaceItem (surfaceId) VALUES (@0)", child2);
+                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldValueNum) VALUES (@0, @1, @2)", paper, parent2, student);
+                Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceItemId, surfaceFieldID, surfaceFieldLookupID) VALUES (@0, @1, @2)", paper, medical, lookup);
             }
             int report = Db.Insert("INSERT INTO pal_Report (name) VALUES (@0)", reportName);
             if (withStatus)
                 Db.Insert("INSERT INTO pal_ReportField (reportId, reportFieldName, reportFieldTypeId, sequence, surfaceId) VALUES (@0, 'Status', 2, 1, @1)", report, main);
             Db.Insert("INSERT INTO pal_ReportField (reportId, reportFieldName, reportFieldTypeId, sequence, surfaceId, surfaceFieldId) VALUES (@0, 'Name', 1, 2, @1, @2)", report, main, name);
             Db.Insert("INSERT INTO pal_ReportField (reportId, reportFieldName, reportFieldTypeId, sequence, surfaceId, surfaceFieldId) VALUES (@0, 'Consent', 1, 6, @1, @2), (@0, 'Consent form', 1, 7, @1, @2)", report, child, doc);
+            Db.Insert("INSERT INTO pal_ReportField (reportId, reportFieldName, reportFieldTypeId, sequence, surfaceId, surfaceFieldId) VALUES (@0, 'Medical', 1, 8, @1, @2)", report, child2, medical);
             return report;
         }
 
@@ -240,7 +257,7 @@ namespace tests
                 string body = admin.Get("/Admin_Report.aspx?report=" + report).Body;
                 Assert.Contains("Student Document report", body);
                 Assert.Matches("<td[^>]*><span style='display:none'>Yes</span><i class=\"fa fa-check-circle-o palette-edit\"[^>]*></i></td><td[^>]*>Agree</td><td[^>]*>Yes</td><td[^>]*><span style='display:none'>Yes</span><i class=\"fa fa-check-circle-o palette-edit\"", body);
-                Assert.Matches("<td[^>]*><span style='display:none'>No</span><i class=\"fa fa-times-circle-o palette-remove\"[^>]*></i></td><td[^>]*>Refuse</td><td[^>]*>No</td><td[^>]*><span style='display:none'>No</span><i class=\"fa fa-times-circle-o palette-remove\"", body);
+                Assert.Matches("<td[^>]*><span style='display:none'>No</span><i class=\"fa fa-times-circle-o palette-remove\"[^>]*></i></td><td[^>]*>Refuse</td><td[^>]*>No</td><td[^>]*><span style='display:none'>No</span><i class=\"fa fa-times-circle-o palette-remove\"[^>]*></i></td><td[^>]*><span style='display:none'>No</span>", body);
 
                 int broken = MakeDocumentReport("Broken Document report", false);
                 Assert.Equal("/error", admin.Get("/Admin_Report.aspx?report=" + broken).Location);

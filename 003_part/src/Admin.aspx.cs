@@ -31,9 +31,9 @@ public partial class Admin : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!utils.verifySession("user"))
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
         else
             if (((oUser)Session["user"]).userType != pNums.UserType.Administrator.GetHashCode())
-                Response.Redirect("/home", false);
+                Response.Redirect("/home");
     }
 }

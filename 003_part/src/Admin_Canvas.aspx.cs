@@ -23,10 +23,9 @@ public partial class Admin_Canvas : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!utils.verifySession("user"))
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
         else
-            if (!this.Page.IsPostBack)
-                if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
-                    Response.Redirect("Admin.aspx", false);
+            if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
+                Response.Redirect("Admin.aspx");
     }
 }

@@ -28,11 +28,14 @@ public partial class Admin_ProductBrands : System.Web.UI.Page
         try
         {
             if (!utils.verifySession("user"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
-                if (!this.Page.IsPostBack)
-                    if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
-                        Response.Redirect("Admin.aspx", false);
+                if (!handler.ValidatePermission(this.Page.AppRelativeVirtualPath))
+                    Response.Redirect("Admin.aspx");
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
         }
         catch (Exception x)
         {

@@ -35,7 +35,7 @@ public partial class Admin_Projects : System.Web.UI.Page
         try
         {
             if (!utils.verifySession("user"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
                 oUser oUser = ( oUser ) Session["user"];
@@ -50,6 +50,10 @@ public partial class Admin_Projects : System.Web.UI.Page
                 else
                     Response.Redirect("/admin", false);
             }
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
         }
         catch (Exception x)
         {

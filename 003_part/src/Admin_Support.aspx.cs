@@ -34,12 +34,16 @@ public partial class Admin_Support : System.Web.UI.Page
         try
         {
             if (!utils.verifySession("user"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
                 oUser oUser = ( oUser ) Session["user"];
                 oSetup setup = handler.ReturnSetup(false);
             }
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
         }
         catch (Exception x)
         {

@@ -70,9 +70,9 @@ public partial class _Default : System.Web.UI.Page
 
                 if (!setup.isWebsite && !isSecure)
                     if (setup.securePath != string.Empty)
-                        Response.Redirect(setup.securePath + "/admin", false);
+                        Response.Redirect(setup.securePath + "/admin");
                     else
-                        Response.Redirect("/admin", false);
+                        Response.Redirect("/admin");
 
                 // Load Banners
                 lblBanners.Text = handler.ReturnBannerCarousel(pNums.BannerType.Home.GetHashCode(), "Slider", true, true, true);
@@ -129,6 +129,7 @@ public partial class _Default : System.Web.UI.Page
                 top = top.Replace("{Image Publications Testimonials}", imagePublications);
 
                 // Set content
+                lblHomeTop.Text = top;
                 lblHomeContent.Text = homeContent;
 
                 // Set Promotions
@@ -149,6 +150,10 @@ public partial class _Default : System.Web.UI.Page
                         divAddTask.Visible = true;
                 }
             }
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
         }
         catch (Exception x)
         {
@@ -202,6 +207,10 @@ public partial class _Default : System.Web.UI.Page
 
                         counter++;
                     }
+
+                    // Closes the last row when an odd number of files left it open
+                    if (counter % 2 == 0)
+                        strBuild.AppendLine("</div>");
                 }
 
                 plcPromotion.Controls.Add(new LiteralControl(strBuild.ToString()));
