@@ -195,10 +195,10 @@ namespace tests
             int photo = s.Field("Photo", 17);
             s.Site.Get(s.Path);
             s.Post(None, "btnNew");
-            s.Post(None, "btnSave", Tuple.Create("Photo", "pic.png", Png(1000, 500)));
+            s.Post(None, "btnSave", Tuple.Create("Photo", "pic.png", Png(1000, 500)), Tuple.Create("Photo", "second.jpg", Png(1000, 500)));
             string value = (string)Db.Scalar("SELECT surfaceFieldValueChar FROM pal_SurfaceFieldData WHERE surfaceFieldID = @0", photo);
             int item = Convert.ToInt32(Db.Scalar("SELECT recId FROM pal_SurfaceItem WHERE surfaceId = @0", s.Id));
-            Assert.Matches("^" + item + "/[0-9a-f-]{36}\\.png$", value);
+            Assert.Matches("^" + item + "/[0-9a-f-]{36}\\.jpg$", value);
             using (var image = System.Drawing.Image.FromFile(Path.GetFullPath("../../../../web/upload/surface/" + value)))
                 Assert.Equal(new[] { 800, 400 }, new[] { image.Width, image.Height });
             Assert.Contains("background-image:url(/upload/surface/" + value + ")", s.Site.Body);
@@ -256,11 +256,13 @@ namespace tests
             s.Field(pre + "PatientNumber", 4);
             s.Field(pre + "MobileNumber", 3);
             s.Field(pre + "RegistrationDate", 7);
-            s.Field(pre + "EmailSent", 8);
+            int emailSent = s.Field(pre + "EmailSent", 8);
             s.Site.Get(s.Path);
             s.Post(None, "btnNew");
             Assert.Contains("surface-field-tools", s.Site.Body);
             Assert.Matches("<option value=\"25\">\\w+ \\(25\\)</option>", s.Site.Body);
+            s.Post(Values(pre + "FirstNames", "Admin"), "btnSave");
+            Assert.False(Convert.ToBoolean(Db.Scalar("SELECT surfaceFieldValueBool FROM pal_SurfaceFieldData WHERE surfaceFieldID = @0", emailSent)));
 
             s.Site = new Site().SignIn(Site.NewUser(1), "pw");
             s.Site.Get(s.Path);
@@ -279,19 +281,26 @@ namespace tests
         }
 
         [Fact]
-        public void Opening_a_patient_fills_the_age_from_the_birth_date_and_the_patient_type_from_the_age()
+        public void Opening_a_patient_fills_the_age_and_the_patient_type_and_leaves_an_unknown_injury_on_duty_answer_unselected()
         {
             TestSurface s = new TestSurface();
             int born = s.Field("PatientInformation_PatientDetails_DateofBirth", 7);
             s.Field("PatientInformation_PatientDetails_Age", 4);
             s.Field("PatientType_PatientType_PatientType", 6, "lookupCategory", s.Id * 10);
             Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (@0, 'Child'), (@0, 'Adult')", s.Id * 10);
+            s.Field("PatientInformation_EmployerDetailsInjuryonDuty", 2);
+            int injury = s.Field("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_InjuryOnDuty", 9, "lookupCategory", s.Id * 10 + 1);
+            Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (@0, 'Yes'), (@0, 'No')", s.Id * 10 + 1);
+            int removed = Db.Insert("INSERT INTO pal_SurfaceLookup (categoryId, display) VALUES (@0, 'Yes')", s.Id * 10 + 2);
             int item = Db.Insert("INSERT INTO pal_SurfaceItem (surfaceId) VALUES (@0)", s.Id);
             Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueDate) VALUES (@0, @1, @2, @3)", s.Id, item, born, DateTime.Today.AddYears(-40));
+            Db.Insert("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldLookupID) VALUES (@0, @1, @2, @3)", s.Id, item, injury, removed);
             s.Site.Get(s.Path);
             s.Post(None, s.RowCommand("Edit", 0));
+            Assert.Equal("", s.Site.Location);
             Assert.Equal("40", s.Value("PatientInformation_PatientDetails_Age"));
             Assert.Matches("<option selected=\"selected\" value=\"\\d+\">Adult</option>", s.Site.Body);
+            Assert.DoesNotMatch("InjuryOnDuty\"[^>]*checked", s.Site.Body);
         }
 
         [Fact]

@@ -106,8 +106,8 @@ public partial class controls_module_medicalSubjectives : System.Web.UI.UserCont
                     foreach (DataRow row in DtSubjectives.Rows)
                     {
                         // Null measurements become 0 and are left out of the series by the weight
-                        // > 0 check; Convert.ToInt32 rounds decimal values.
-                        var weight = (row[DtSubjectives.Columns[i + 1]] is System.DBNull) ? 0 : Convert.ToInt32(row[DtSubjectives.Columns[i + 1]]);
+                        // > 0 check; decimal values are kept as they are.
+                        var weight = (row[DtSubjectives.Columns[i + 1]] is System.DBNull) ? 0 : Convert.ToDecimal(row[DtSubjectives.Columns[i + 1]]);
                         var dt = Convert.ToDateTime(row["date"].ToString());
 
                         // The X value is milliseconds since 1970-01-01, without any time zone

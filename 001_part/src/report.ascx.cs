@@ -43,10 +43,10 @@ public partial class controls_module_report : System.Web.UI.UserControl
                     {
                         var isKo = true;
                         var dtSurfaceData2 = new DataTable();
-                        // Child data is cached in ViewState for the current main row;
-                        // BindReportGrid clears it before each row so one row's children are not
-                        // reused for the next.
-                        if (ViewState["ChildData"] != null)
+                        // Child data is cached in ViewState for the current main row and child
+                        // surface (its id is the table's name); BindReportGrid clears it before
+                        // each row so one row's children are not reused for the next.
+                        if (ViewState["ChildData"] != null && ((DataTable)ViewState["ChildData"]).TableName == rptField.surfaceId.ToString())
                         {
                             dtSurfaceData2 = (DataTable)ViewState["ChildData"];
                         }
@@ -90,6 +90,7 @@ public partial class controls_module_report : System.Web.UI.UserControl
                             sqlParameters.Add(gridOnly);
 
                             dtSurfaceData2 = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", sqlParameters, "pal_", false);
+                            dtSurfaceData2.TableName = rptField.surfaceId.ToString();
                             ViewState["ChildData"] = dtSurfaceData2;
                         }
                         // Only the first matching surface field is examined, because of the break

@@ -49,6 +49,8 @@ public partial class controls_surface_surface : ISurfaceBase
             string patientNumber = string.Empty;
             string cellnumber = string.Empty;
             string regDate = string.Empty;
+            CheckBox emailSentBox = null;
+            oSurfaceFieldData emailSentData = null;
 
             foreach (oSurfaceField _surfaceField in fields)
             {
@@ -341,14 +343,14 @@ public partial class controls_surface_surface : ISurfaceBase
                                 if (cb != null)
                                 {
                                     // The EmailSent checkbox records whether the registration
-                                    // email was already sent before this save and is then forced
-                                    // on. The stored value is therefore always true, either
-                                    // because the email went earlier or because it is sent after
-                                    // the loop.
+                                    // email was already sent before this save. After the loop it
+                                    // and its stored value are set to whether the email has gone,
+                                    // so a save that sends none leaves it for a later save.
                                     if (_surfaceField.surfaceFieldName == "PatientInformation_PatientDetails_EmailSent")
                                     {
                                         mailSent = cb.Checked;
-                                        cb.Checked = true;
+                                        emailSentBox = cb;
+                                        emailSentData = data;
                                     }
                                     data.surfaceFieldValueBool = cb.Checked;
                                 }
@@ -683,7 +685,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         foreach (Telerik.Web.UI.UploadedFile pic in fu.UploadedFiles)
                                         {
                                             //save a copy in a temporary folder for file resizing
-                                            String fileExtension = fu.UploadedFiles[0].GetExtension();
+                                            String fileExtension = pic.GetExtension();
                                             Guid guid = Guid.NewGuid();
                                             String modifiedName = guid.ToString() + fileExtension;
                                             // Each upload gets a fresh GUID name, so re-uploads
@@ -779,6 +781,8 @@ public partial class controls_surface_surface : ISurfaceBase
             {
                 mailSent = SendRegistrationEmail(name, surname, email, patientNumber, cellnumber, regDate);
             }
+            if (emailSentBox != null)
+                emailSentData.surfaceFieldValueBool = emailSentBox.Checked = mailSent;
 
             //link the surfaceItem to a patient
             if (SurfaceApp.linkUser && user.userType == 1)

@@ -680,10 +680,10 @@ public partial class controls_surface_surface : ISurfaceBase
                                                 {
                                                     Control ctrlEmployeeDetailsGroup = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
                                                     if (ctrlEmployeeDetailsGroup != null)
-                                                        ctrlEmployeeDetailsGroup.Visible = (rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
+                                                        ctrlEmployeeDetailsGroup.Visible = (rblSurfaceFormTickBox.SelectedItem != null && rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
                                                     Control ctrlMedicalAidGroup = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                                     if (ctrlMedicalAidGroup != null)
-                                                        ctrlMedicalAidGroup.Visible = !(rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
+                                                        ctrlMedicalAidGroup.Visible = !(rblSurfaceFormTickBox.SelectedItem != null && rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
                                                     UpdatePanel upSurfaceEmployeeDetailsGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
                                                     if (upSurfaceEmployeeDetailsGroup != null)
                                                         upSurfaceEmployeeDetailsGroup.Update();

@@ -39,6 +39,8 @@ public partial class controls_surface_surface : ISurfaceBase
         string fPatientNumber = "";
         string fCell = "";
         string fRegDate = "";
+        CheckBox emailSentBox = null;
+        oSurfaceFieldData emailSentItem = null;
         foreach (oSurfaceField field in surfaceFields)
         {
             oSurfaceFieldData surfaceFieldItem = new oSurfaceFieldData();
@@ -74,12 +76,13 @@ public partial class controls_surface_surface : ISurfaceBase
                         break;
                     }
                     // The e-mail-sent box records whether the registration mail had already gone
-                    // out, then is forced on so the stored value says sent. The respondent check
-                    // further down relies on the captured mailSent value.
+                    // out; after the respondent check further down, which relies on the captured
+                    // mailSent value, it and its stored value say whether the mail has gone.
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_EmailSent")
                     {
                         mailSent = c.Checked;
-                        c.Checked = true;
+                        emailSentBox = c;
+                        emailSentItem = surfaceFieldItem;
                     }
                     surfaceFieldItem.surfaceFieldValueBool = c.Checked;
 
@@ -421,12 +424,12 @@ public partial class controls_surface_surface : ISurfaceBase
                         address += "~|~";
                     if (cmpuond1F6 != null)
                         address += "~6~" + cmpuond1F6.Text;
-                    // The length check runs after Substring, so an address shorter than four
+                    // The length check runs after Substring, so an address shorter than three
                     // characters throws before it is tested. When the last part ends in "~|~",
                     // that separator is cut off; with F6 present, the string already ends in its
                     // text and is left as it is.
-                    if (address.Substring(address.Length - 4).Equals("~|~") && address.Length > 4)
-                        address = address.Substring(0, address.Length - 4);
+                    if (address.Substring(address.Length - 3).Equals("~|~") && address.Length > 3)
+                        address = address.Substring(0, address.Length - 3);
 
                     surfaceFieldItem.surfaceFieldValueChar = address;
 
@@ -506,6 +509,8 @@ public partial class controls_surface_surface : ISurfaceBase
                 mailSent = SendRegistrationEmail(fName, fSurname, fEmail, fPatientNumber, fCell, fRegDate);
             }
         }
+        if (emailSentBox != null)
+            emailSentItem.surfaceFieldValueBool = emailSentBox.Checked = mailSent;
 
         // Every row is re-stamped with the item id just before the save, so rows created above
         // point at this item even if surfaceItem.recId changed while the fields were being read.
