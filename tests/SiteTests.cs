@@ -188,6 +188,7 @@ namespace tests
             }
             Assert.Equal(HttpStatusCode.OK, other.Get("/Admin_Support.aspx").Status);
             Assert.Equal("/admin", nobody.Get("/Admin_Support.aspx").Location);
+            Assert.DoesNotContain("<form", nobody.Body + nobody.Get("/pages/any").Body);
         }
 
         [Fact]

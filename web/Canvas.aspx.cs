@@ -22,7 +22,7 @@ public partial class Canvas : System.Web.UI.Page
     {
         if (!utils.verifySession("user"))
         {
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
             return;
         }
         string title = (RouteData.Values["canvas-title"] ?? "").ToString();
