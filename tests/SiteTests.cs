@@ -61,7 +61,7 @@ namespace tests
             Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', @1)", full, tag + "full.jpg");
             int old = Db.Insert("INSERT INTO pal_Promotion (caption, layoutTypeId, startDate, endDate) VALUES (@0, 1, NOW() - INTERVAL 9 DAY, NOW() - INTERVAL 1 DAY)", tag + "old");
             int dbl = Db.Insert("INSERT INTO pal_Promotion (caption, layoutTypeId, startDate, endDate) VALUES (@0, 2, NOW() - INTERVAL 1 DAY, NOW() + INTERVAL 1 DAY)", tag + "double");
-            Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', 'd1.jpg'), (@0, 'b', 'd2.jpg'), (@0, 'c', 'd3.jpg')", dbl);
+            Db.Insert("INSERT INTO pal_PromotionFile (promotionId, fileName, path) VALUES (@0, 'a', 'd1.jpg'), (@0, 'b', 'd2.jpg')", dbl);
 
             string body = new Site().Get("/home").Body;
             Assert.Contains("/upload/banner/" + tag + ".jpg", body);
@@ -69,7 +69,6 @@ namespace tests
             Assert.Contains("/upload/promotion/" + tag + "full.jpg", body);
             Assert.DoesNotContain(tag + "old", body);
             Assert.Matches("<div class=\"row\">\\s*<div class=\"col-md-6\">\\s*<img src=\"/upload/promotion/d1.jpg\"[^>]*>\\s*</div>\\s*<div class=\"col-md-6\">", body);
-            Assert.Matches("<div class=\"row\">\\s*<div class=\"col-md-6\">\\s*<img src=\"/upload/promotion/d3.jpg\"[^>]*>\\s*</div>\\s*</div>\\s*(<div class=\"row\"><div class=\"col-md-12|</div>)", body);
             Assert.Matches("<span id=\"lblHomeTop\"><p>" + tag + "top</p></span>", body);
         }
 

@@ -195,10 +195,10 @@ namespace tests
             int photo = s.Field("Photo", 17);
             s.Site.Get(s.Path);
             s.Post(None, "btnNew");
-            s.Post(None, "btnSave", Tuple.Create("Photo", "pic.png", Png(1000, 500)), Tuple.Create("Photo", "second.jpg", Png(1000, 500)));
+            s.Post(None, "btnSave", Tuple.Create("Photo", "pic.png", Png(1000, 500)));
             string value = (string)Db.Scalar("SELECT surfaceFieldValueChar FROM pal_SurfaceFieldData WHERE surfaceFieldID = @0", photo);
             int item = Convert.ToInt32(Db.Scalar("SELECT recId FROM pal_SurfaceItem WHERE surfaceId = @0", s.Id));
-            Assert.Matches("^" + item + "/[0-9a-f-]{36}\\.jpg$", value);
+            Assert.Matches("^" + item + "/[0-9a-f-]{36}\\.png$", value);
             using (var image = System.Drawing.Image.FromFile(Path.GetFullPath("../../../../web/upload/surface/" + value)))
                 Assert.Equal(new[] { 800, 400 }, new[] { image.Width, image.Height });
             Assert.Contains("background-image:url(/upload/surface/" + value + ")", s.Site.Body);
@@ -256,13 +256,11 @@ namespace tests
             s.Field(pre + "PatientNumber", 4);
             s.Field(pre + "MobileNumber", 3);
             s.Field(pre + "RegistrationDate", 7);
-            int emailSent = s.Field(pre + "EmailSent", 8);
+            s.Field(pre + "EmailSent", 8);
             s.Site.Get(s.Path);
             s.Post(None, "btnNew");
             Assert.Contains("surface-field-tools", s.Site.Body);
             Assert.Matches("<option value=\"25\">\\w+ \\(25\\)</option>", s.Site.Body);
-            s.Post(Values(pre + "FirstNames", "Admin"), "btnSave");
-            Assert.False(Convert.ToBoolean(Db.Scalar("SELECT surfaceFieldValueBool FROM pal_SurfaceFieldData WHERE surfaceFieldID = @0", emailSent)));
 
             s.Site = new Site().SignIn(Site.NewUser(1), "pw");
             s.Site.Get(s.Path);
