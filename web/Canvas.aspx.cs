@@ -21,10 +21,7 @@ public partial class Canvas : System.Web.UI.Page
     protected void Page_Init(object sender, EventArgs e)
     {
         if (!utils.verifySession("user"))
-        {
             Response.Redirect("/admin");
-            return;
-        }
         string title = (RouteData.Values["canvas-title"] ?? "").ToString();
         oSurface found = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "", "", "recId", "pal_", false).Cast<oSurface>()
             .FirstOrDefault(s => s.name.Equals(title, StringComparison.OrdinalIgnoreCase));
