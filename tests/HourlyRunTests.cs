@@ -29,9 +29,10 @@ namespace tests
         /// <summary>
         /// Hosts a copy of the site whose web.config carries these settings, arms the timer with the callback that
         /// AddItemToCache makes on an item that expires in a second, lets the cache's own timer fire it, waits for the run's
-        /// self-request, then returns whether the next request armed the timer again.
+        /// self-request, then returns whether the next request armed the timer again; with again, also whether the run came
+        /// once more when the next item expired with no request after it.
         /// </summary>
-        private static bool ArmAndFire(string responses, string service, string hour)
+        private static bool ArmAndFire(string responses, string service, string hour, bool again = false)
         {
             string site = Path.Combine(Path.GetTempPath(), "hourly-" + Guid.NewGuid().ToString("N"));
             string web = Path.GetFullPath("../../../../web");
@@ -51,15 +52,25 @@ namespace tests
             config.Descendants("specifiedPickupDirectory").Single().SetAttributeValue("pickupDirectoryLocation", MailFolder);
             config.Save(Path.Combine(site, "web.config"));
             Runner runner = (Runner)ApplicationHost.CreateApplicationHost(typeof(Runner), "/", site);
-            try { return runner.ArmAndFire(Path.GetFullPath("../../../../run/nginx/access.log")); }
+            try { return runner.ArmAndFire(Path.GetFullPath("../../../../run/nginx/access.log"), again); }
             finally { Directory.Delete(site, true); }
         }
 
         public class Runner : MarshalByRefObject
         {
-            public bool ArmAndFire(string accessLog)
+            public bool ArmAndFire(string accessLog, bool again)
             {
                 long logLength = new FileInfo(accessLog).Length;
+                // the run ends with its self-request
+                Func<bool> selfRequested = () => SpinWait.SpinUntil(() =>
+                {
+                    Thread.Sleep(100);
+                    using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        log.Seek(logLength, SeekOrigin.Begin);
+                        return new StreamReader(log).ReadToEnd().Contains("\"POST /home ");
+                    }
+                }, TimeSpan.FromSeconds(90));
                 // With the key taken, AddItemToCache only makes its callback; that callback goes on an item that expires
                 // in a second, so the cache's timer fires it as it fires the hourly one.
                 HttpContext.Current = new HttpContext(new SimpleWorkerRequest("home", "", new StringWriter()));
@@ -70,18 +81,14 @@ namespace tests
                 CacheItemRemovedCallback onRemove = (CacheItemRemovedCallback)typeof(ASP.global_asax).GetField("onRemove", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
                 HttpRuntime.Cache.Insert("Key", "Value", null, DateTime.Now.AddSeconds(1), Cache.NoSlidingExpiration, CacheItemPriority.AboveNormal, onRemove);
                 HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
-                // the run ends with its self-request
-                Assert.True(SpinWait.SpinUntil(() =>
-                {
-                    Thread.Sleep(100);
-                    using (FileStream log = new FileStream(accessLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    {
-                        log.Seek(logLength, SeekOrigin.Begin);
-                        return new StreamReader(log).ReadToEnd().Contains("\"POST /home ");
-                    }
-                }, TimeSpan.FromSeconds(90)));
+                Assert.True(selfRequested());
                 HttpRuntime.ProcessRequest(new SimpleWorkerRequest("home", "", new StringWriter()));
-                return HttpRuntime.Cache["Key"] != null;
+                bool armed = HttpRuntime.Cache["Key"] != null;
+                if (!again) return armed;
+                // the next item expires with no request to read it
+                logLength = new FileInfo(accessLog).Length;
+                HttpRuntime.Cache.Insert("Key", "Value", null, DateTime.Now.AddSeconds(1), Cache.NoSlidingExpiration, CacheItemPriority.AboveNormal, onRemove);
+                return armed && selfRequested();
             }
         }
 
@@ -101,6 +108,12 @@ namespace tests
             string[] mails = Directory.GetFiles(MailFolder).Select(File.ReadAllText).ToArray();
             Assert.Single(mails.Where(m => m.Contains(tag + "@example.com")));
             Assert.DoesNotContain(mails, m => m.Contains(tag + "x@example.com"));
+        }
+
+        [Fact]
+        public void Hourly_run_comes_again_on_the_next_expiry_with_no_request_between()
+        {
+            Assert.True(ArmAndFire("0", Switch, "x", again: true));
         }
 
         [Fact]

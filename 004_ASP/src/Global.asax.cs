@@ -19,6 +19,11 @@ namespace ASP {
         /// </summary>
         private static bool processResponseActive = false;    //this is to block triggering multiple time in the same second
         private static bool processLoyaltyResponseActive = false;    //this is to block triggering multiple time in the same second
+        /// <summary>
+        /// Mono's cache timer fires only for the first timed item; an item added after it has run expires only when it is
+        /// read. Reading the key each minute lets the hourly item expire on time with no visitor.
+        /// </summary>
+        private static System.Threading.Timer cacheReader;
 
         private void Application_Start(object sender, EventArgs e) {
             // The flags are static, so they are reset on each start of the app domain.
@@ -29,6 +34,7 @@ namespace ASP {
             // The first cache timer is armed once at startup; after that each run relies on the
             // self-request to arm the next one.
             AddItemToCache(sender, e);
+            cacheReader = new System.Threading.Timer(_ => HttpRuntime.Cache.Get(DummyCacheItemKey), null, 60000, 60000);
         }
 
         private void RegisterRoutes(RouteCollection routes) {
