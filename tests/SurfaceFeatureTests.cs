@@ -125,7 +125,8 @@ namespace tests
             int weight = s.Field("Weight", 5);
             int divisor = s.Field("Divisor", 4);
             s.Field("Ratio", 14, "actionType", 1, "action", Action("Divide", 1), "actionSource", weight, "actionValue", divisor.ToString());
-            s.Field("Band", 14, "actionType", 1, "action", Action("Lookup", 1), "actionSource", weight, "actionValue", "0:Low;50:Mid;100:High");
+            int band = s.Field("Band", 14, "actionType", 1, "action", Action("Lookup", 1), "actionSource", weight, "actionValue", "0:Low;50:Mid;100:High");
+            s.Field("BandShow", 10, "relationalSurface", s.Id.ToString(), "relationalFields", band);
             int born = s.Field("Born", 7);
             int age = s.Field("AgeCalc", 14, "actionType", 1, "action", Action("Age", 1), "actionSource", born);
             s.Field("AgeShow", 10, "relationalSurface", s.Id.ToString(), "relationalFields", age);
@@ -135,6 +136,7 @@ namespace tests
             s.Post(Values("Weight", "150", "Divisor", "3", "Born", birthday.ToString("dd/MM/yyyy")), "btnSave");
             Assert.Equal(new[] { "50", "High" }, new[] { s.Value("Ratio"), s.Value("Band") });
             Assert.Contains("lblAgeShowValue\">29<", s.Site.Body);
+            Assert.Contains("lblBandShowValue\">High<", s.Site.Body);
             s.Post(Values("Weight", "60", "Divisor", "0", "Born", birthday.ToString("dd/MM/yyyy")), "btnSave");
             Assert.Equal(new[] { "", "Mid" }, new[] { s.Value("Ratio"), s.Value("Band") });
         }
@@ -253,7 +255,7 @@ namespace tests
             string pre = "PatientInformation_PatientDetails_";
             s.Field(pre + "FirstNames", 3);
             s.Field(pre + "Surname", 3);
-            s.Field(pre + "PatientNumber", 4);
+            int number = s.Field(pre + "PatientNumber", 4, "isControlled", 1, "controlledValue", "76");
             s.Field(pre + "MobileNumber", 3);
             s.Field(pre + "RegistrationDate", 7);
             s.Field(pre + "EmailSent", 8);
@@ -267,14 +269,16 @@ namespace tests
             s.Post(None, "btnNew");
             Assert.DoesNotContain("surface-field-tools", s.Site.Body);
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var values = Values(pre + "FirstNames", "Mary" + tag, pre + "Surname", "Jones", pre + "PatientNumber", "77", pre + "MobileNumber", "0831234567", pre + "RegistrationDate", "14/12/2026");
+            var values = Values(pre + "FirstNames", "Mary" + tag, pre + "Surname", "Jones", pre + "MobileNumber", "0831234567", pre + "RegistrationDate", "14/12/2026");
+            // another registration takes the counter on while this form is open
+            Db.Scalar("UPDATE pal_SurfaceField SET controlledValue = '79' WHERE recId = @0", number);
             s.Post(values, "btnSave");
             Assert.Contains("name=\"" + s.Prefix + pre + "EmailSent\" checked=\"checked\"", s.Site.Body);
             values[pre + "EmailSent"] = "on";
             s.Post(values, "btnSave");
             string[] sent = Directory.GetFiles(mail).Select(File.ReadAllText).Where(m => m.Contains("Mary" + tag)).ToArray();
             string only = Assert.Single(sent);
-            foreach (string part in new[] { "Surname: Jones", "Patient number: 77", "Mobile: 0831234567", "Registration date: 14/12/2026" })
+            foreach (string part in new[] { "Surname: Jones", "Patient number: 80", "Mobile: 0831234567", "Registration date: 14/12/2026" })
                 Assert.Contains(part, only);
         }
 

@@ -181,10 +181,9 @@ public partial class controls_surface_surface : ISurfaceBase
                                         switch (_surfaceField.surfaceFieldName)
                                         {
                                             case "PatientInformation_PatientDetails_PatientNumber":
-                                                // The patient number is taken from the parsed input,
-                                                // not the controlled counter value, so for a
-                                                // controlled field it is what was typed.
-                                                patientNumber = surfaceFieldValueNum.ToString();
+                                                // The patient number is the stored value, so for a
+                                                // controlled field it is the issued counter value.
+                                                patientNumber = data.surfaceFieldValueNum.ToString();
                                                 break;
                                             default:
                                                 break;

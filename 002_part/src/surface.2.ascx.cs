@@ -226,7 +226,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                                             }
                                                         }
                                                         if (convDecimalOk)
-                                                            fieldValue = CalculateLookup(objSurfaceField, valDecimal);
+                                                            fieldValue = CalculateLookup(objDisplaySurfaceField, valDecimal);
                                                     }
                                                     else
                                                     {
@@ -916,13 +916,15 @@ public partial class controls_surface_surface : ISurfaceBase
                                     int levelCount = 0;
                                     // Each level entry reads as one character, the level digit,
                                     // one more character, then the value. The value starts at
-                                    // index 3. An entry shorter than 3 characters throws and goes
-                                    // to the catch block.
+                                    // index 3. An entry shorter than 3 characters, such as the
+                                    // empty one left by a missing box, fills no level.
                                     string[] lookups = objSurfaceFieldData.surfaceFieldValueChar.Split(new string[] { "~|~" }, StringSplitOptions.None);
                                     for (int i = 0; i < lookups.Length; i++)
                                     {
                                         string lookup = lookups[i];
                                         levelCount = levelCount + 1;
+                                        if (lookup.Length < 3)
+                                            continue;
                                         if (levelCount == 2 && handler.ReturnSetup(false).code == "STUD-1")
                                         {
                                             DropDownList ddlSuburb = (DropDownList)pnlSurfaceForm.FindControl(objSurfaceField.surfaceFieldName + levelCount + "dd");
