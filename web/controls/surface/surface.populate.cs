@@ -24,7 +24,7 @@ public partial class controls_surface_surface : ISurfaceBase
     /// </summary>
     private void PopulateSurfaceForm(oSurfaceItem _surfaceItem, bool isNew)
     {
-        bool isGetFromCRM = false;
+        bool isWizardCompleted = false;
         try
         {
             // Only active fields are loaded, in "sequence" order. Every later loop relies on this
@@ -44,12 +44,12 @@ public partial class controls_surface_surface : ISurfaceBase
             oSurfaceAction objActionLookup = new oSurfaceAction();
             // Divide and Lookup actions are found by name. If either is missing, its recId stays
             // at the default of a new object, and calculated fields compare against that value.
-            foreach (oSurfaceAction objType in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType", "1", "", "pal_", false))
+            foreach (oSurfaceAction objAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType", "1", "", "pal_", false))
             {
-                if (objType.action == "Divide")
-                    objActionDivide = objType;
-                else if (objType.action == "Lookup")
-                    objActionLookup = objType;
+                if (objAction.action == "Divide")
+                    objActionDivide = objAction;
+                else if (objAction.action == "Lookup")
+                    objActionLookup = objAction;
             }
 
             // Collects parent group ids as "|id|" tokens. The bars stop a substring match, so
@@ -60,14 +60,14 @@ public partial class controls_surface_surface : ISurfaceBase
             {
                 // Type 11 fields are child grids and are handled in the second pass after all
                 // plain fields are filled.
-                if (objSurfaceField.surfaceFieldTypeId == 11)
+                if (objSurfaceField.surfaceFieldTypeId == (int)SQLHelper.SQLDataTypeEnum.SQLChildFormData)
                     continue;
 
                 // Types 2 and 16 are group sections. Their visibility is set here, but they still
                 // go through the enable logic below.
                 if (objSurfaceField.surfaceFieldTypeId == 2 || objSurfaceField.surfaceFieldTypeId == 16)
                 {
-                    Control ctrlGroupSection = (Control)pnlSurfaceForm.FindControl("divf" + objSurfaceField.surfaceFieldName);
+                    Control ctrlGroupSection = pnlSurfaceForm.FindControl("divf" + objSurfaceField.surfaceFieldName);
                     if (ctrlGroupSection != null)
                     {
                         // Under SHOU-1 these two groups are left as they are. Their visibility is
@@ -107,7 +107,7 @@ public partial class controls_surface_surface : ISurfaceBase
                 // Types 1 and 2 need no input filling, and type 2 was handled above.
                 if (objSurfaceField.surfaceFieldTypeId != 1 && objSurfaceField.surfaceFieldTypeId != 2)
                 {
-                    switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), objSurfaceField.surfaceFieldTypeId))
+                    switch ((pNums.FieldType)objSurfaceField.surfaceFieldTypeId)
                     {
                         //user var or rel
                         case pNums.FieldType.RelatedOrValueSurfaceField:
@@ -158,7 +158,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         fieldLabel = objDisplaySurfaceField.surfaceFieldDisplay;
                                         foreach (oSurfaceFieldData objSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceFieldID,surfaceItemId", objSurfaceField.relationalSurface.ToString() + "," + objSurfaceField.relationalFields.ToString() + "," + parentSurfaceItemId, "", "pal_", false))
                                         {
-                                            switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), objDisplaySurfaceField.surfaceFieldTypeId))
+                                            switch ((pNums.FieldType)objDisplaySurfaceField.surfaceFieldTypeId)
                                             {
                                                 case pNums.FieldType.VariableBox:
                                                 case pNums.FieldType.SystemTextarea:
@@ -209,11 +209,11 @@ public partial class controls_surface_surface : ISurfaceBase
                                                                         // Types 4 and 5 are read from the number and decimal
                                                                         // columns. Any other type is parsed from the text
                                                                         // column. When parsing fails, no value is shown.
-                                                                        if (objBaseSurfaceField.surfaceFieldTypeId == 4)
+                                                                        if (objBaseSurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.VariableNumber)
                                                                         {
                                                                             convDecimalOk = decimal.TryParse(objBaseSurfaceFieldData.surfaceFieldValueNum.ToString(), out valDecimal);
                                                                         }
-                                                                        else if (objBaseSurfaceField.surfaceFieldTypeId == 5)
+                                                                        else if (objBaseSurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.VariableDecimalBox)
                                                                         {
                                                                             convDecimalOk = true;
                                                                             valDecimal = objBaseSurfaceFieldData.surfaceFieldValueDecimal;
@@ -237,22 +237,22 @@ public partial class controls_surface_surface : ISurfaceBase
                                                         if (objDisplaySurfaceField.actionType == 1 && objDisplaySurfaceField.action != objActionDivide.recId)
                                                         {
                                                             fieldValue = utils.returnFormattedDecimal(Convert.ToString(objSurfaceFieldData.surfaceFieldValueDecimal), false); 
-                                                            foreach (oSurfaceAction objDisplayActionAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId", objDisplaySurfaceField.action.ToString(), "", "pal_", false))
+                                                            foreach (oSurfaceAction objDisplayAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId", objDisplaySurfaceField.action.ToString(), "", "pal_", false))
                                                             {
-                                                                if (objDisplayActionAction.action == "Age") //get date from field and calculate age
+                                                                if (objDisplayAction.action == "Age") //get date from field and calculate age
                                                                 {
                                                                     DateTime? surfaceFieldValueAgeDate = null;
 
                                                                     foreach (oSurfaceFieldData objDateSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldID", objDisplaySurfaceField.surfaceId + "," + objSurfaceFieldData.surfaceItemId + "," + objDisplaySurfaceField.actionSource, "", "pal_", false))
                                                                     {
-                                                                        surfaceFieldValueAgeDate = Convert.ToDateTime(objDateSurfaceFieldData.surfaceFieldValueDate);
+                                                                        surfaceFieldValueAgeDate = objDateSurfaceFieldData.surfaceFieldValueDate;
                                                                         break;
                                                                     }
                                                                     // With no source date, the formatted decimal stays
                                                                     // in place.
                                                                     if (surfaceFieldValueAgeDate == null)
                                                                         break;
-                                                                    fieldValue = utils.FormatAge(Convert.ToDateTime(surfaceFieldValueAgeDate), DateTime.Now).years.ToString();
+                                                                    fieldValue = utils.FormatAge(surfaceFieldValueAgeDate.Value, DateTime.Now).years.ToString();
                                                                 }
                                                                 break;
                                                             }
@@ -288,14 +288,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                                                 case pNums.FieldType.VariableImage:
                                                     HtmlGenericControl divUploadImageControl = ((HtmlGenericControl)pnlSurfaceForm.FindControl(objSurfaceField.surfaceFieldName + "Div"));
-                                                    if (divUploadImageControl != null)
-                                                    {
-                                                        // The placeholder is set first. It is then replaced
-                                                        // by the stored upload path, even when that path is
-                                                        // empty.
-                                                        string imageUrl = "/images/placeholder.png";
-                                                        divUploadImageControl.Style.Add("background-image", "url(" + imageUrl + ")");
-                                                    }
+                                                    // The stored upload path is shown, even when it is empty.
                                                     if (divUploadImageControl != null)
                                                     {
                                                         string imageUrl = "/upload/surface/" + objSurfaceFieldData.surfaceFieldValueChar;
@@ -336,7 +329,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                         lblSurfaceFieldValue.Text = HttpUtility.HtmlEncode(fieldValue);
                                 }
                             }
-                            expandSurfaceGroupAccordianIds = expandSurfaceGroupAccordianIds ?? "";
                             break;
 
                         case pNums.FieldType.VariableBox:
@@ -678,22 +670,21 @@ public partial class controls_surface_surface : ISurfaceBase
                                                 // that partial postbacks redraw the groups.
                                                 if (rblSurfaceFormTickBox.ID == "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_InjuryOnDuty")
                                                 {
-                                                    Control ctrlEmployeeDetailsGroup = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
-                                                    if (ctrlEmployeeDetailsGroup != null)
-                                                        ctrlEmployeeDetailsGroup.Visible = (rblSurfaceFormTickBox.SelectedItem != null && rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
+                                                    Control ctrlEmployerDetailsGroup = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
+                                                    if (ctrlEmployerDetailsGroup != null)
+                                                        ctrlEmployerDetailsGroup.Visible = (rblSurfaceFormTickBox.SelectedItem != null && rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
                                                     Control ctrlMedicalAidGroup = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                                     if (ctrlMedicalAidGroup != null)
                                                         ctrlMedicalAidGroup.Visible = !(rblSurfaceFormTickBox.SelectedItem != null && rblSurfaceFormTickBox.SelectedItem.Text == "Yes");
-                                                    UpdatePanel upSurfaceEmployeeDetailsGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
-                                                    if (upSurfaceEmployeeDetailsGroup != null)
-                                                        upSurfaceEmployeeDetailsGroup.Update();
+                                                    UpdatePanel upSurfaceEmployerDetailsGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
+                                                    if (upSurfaceEmployerDetailsGroup != null)
+                                                        upSurfaceEmployerDetailsGroup.Update();
                                                     UpdatePanel upSurfaceMedicalAidGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_MedicalAidIfapplicable");
                                                     if (upSurfaceMedicalAidGroup != null)
                                                         upSurfaceMedicalAidGroup.Update();
                                                 }
                                                 if (txtReasonSurfaceFormTickBox != null)
                                                 {
-                                                    txtReasonSurfaceFormTickBox.Text = "";
                                                     txtReasonSurfaceFormTickBox.Text = objSurfaceFieldData.surfaceFieldValueChar;
                                                     foreach (oSurfaceLookup objLookup in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", objSurfaceFieldData.surfaceFieldLookupID.ToString(), "", "pal_", false))
                                                     {
@@ -734,15 +725,15 @@ public partial class controls_surface_surface : ISurfaceBase
                                     // employer group stays hidden.
                                     if (rblSurfaceFormTickBox.ID == "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_InjuryOnDuty")
                                     {
-                                        Control ctrlEmployeeDetailsGroup = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
-                                        if (ctrlEmployeeDetailsGroup != null)
-                                            ctrlEmployeeDetailsGroup.Visible = false;
+                                        Control ctrlEmployerDetailsGroup = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
+                                        if (ctrlEmployerDetailsGroup != null)
+                                            ctrlEmployerDetailsGroup.Visible = false;
                                         Control ctrlMedicalAidGroup = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                         if (ctrlMedicalAidGroup != null)
                                             ctrlMedicalAidGroup.Visible = true;
-                                        UpdatePanel upSurfaceEmployeeDetailsGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
-                                        if (upSurfaceEmployeeDetailsGroup != null)
-                                            upSurfaceEmployeeDetailsGroup.Update();
+                                        UpdatePanel upSurfaceEmployerDetailsGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
+                                        if (upSurfaceEmployerDetailsGroup != null)
+                                            upSurfaceEmployerDetailsGroup.Update();
                                         UpdatePanel upSurfaceMedicalAidGroup = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_MedicalAidIfapplicable");
                                         if (upSurfaceMedicalAidGroup != null)
                                             upSurfaceMedicalAidGroup.Update();
@@ -794,11 +785,11 @@ public partial class controls_surface_surface : ISurfaceBase
                                             {
                                                 if (objBaseSurfaceField.recId == objBaseSurfaceFieldData.surfaceFieldID)
                                                 {
-                                                    if (objBaseSurfaceField.surfaceFieldTypeId == 4)
+                                                    if (objBaseSurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.VariableNumber)
                                                     {
                                                         convDecimalOk = decimal.TryParse(objBaseSurfaceFieldData.surfaceFieldValueNum.ToString(), out valDecimal);
                                                     }
-                                                    else if (objBaseSurfaceField.surfaceFieldTypeId == 5)
+                                                    else if (objBaseSurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.VariableDecimalBox)
                                                     {
                                                         convDecimalOk = true;
                                                         valDecimal = objBaseSurfaceFieldData.surfaceFieldValueDecimal;
@@ -1161,7 +1152,7 @@ public partial class controls_surface_surface : ISurfaceBase
             // Grids are bound after every plain field has its value.
             foreach (oSurfaceField objSurfaceField in alSurfaceFields)
             {
-                if (objSurfaceField.surfaceFieldTypeId == 11)
+                if (objSurfaceField.surfaceFieldTypeId == (int)SQLHelper.SQLDataTypeEnum.SQLChildFormData)
                 {               
                     HtmlGenericControl divSurfaceGrid = (HtmlGenericControl)pnlSurfaceForm.FindControl("div" + objSurfaceField.surfaceFieldName);
 
@@ -1179,16 +1170,16 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     if (divSurfaceGrid != null)
                     {
-                        DataTable dtGrid = new DataTable();
+                        DataTable dtGrid;
 
                         int childSurfaceId = 0;
-                        oSurface parentSurface = new oSurface();
+                        oSurface childSurface = new oSurface();
                         // relationalSurface holds the child surface name. Only the first match is
                         // used, and no match skips the grid.
                         foreach (oSurface objSurface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", objSurfaceField.relationalSurface, "", "pal_", false))
                         {
                             childSurfaceId = objSurface.recId;
-                            parentSurface = objSurface;
+                            childSurface = objSurface;
                             break;
                         }
 
@@ -1209,7 +1200,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             // parent record is not yet saved.
                             if ((dtGrid.Rows.Count == 0 && objSurfaceField.defaultToCurrent) || (SurfaceAppItemId == 0 && objSurfaceField.defaultToCurrent && dtGrid.Rows.Count > 0))
                             {
-                                DataTable dtSource = new DataTable();
+                                DataTable dtSource;
 
                                 int userId = 0;
                                 if (utils.verifySession("user"))
@@ -1301,19 +1292,18 @@ public partial class controls_surface_surface : ISurfaceBase
                                 // Comparable grids show the compare panel in place of the grid.
                                 if (objSurfaceField.isComparable && pnlSurfaceCompare != null)
                                 {
-                                    BindCompareDropdowns(parentSurface, objSurfaceField.surfaceFieldName);
+                                    BindCompareDropdowns(childSurface, objSurfaceField.surfaceFieldName);
                                     pnlSurfaceCompare.Visible = true;
                                     pnlSurfaceFormGrid.Visible = false;
                                 }
                                 else if (rptRepeater != null && rptRepeater.Items.Count > 0 && dtGrid.Rows.Count > 0 && dtGrid.Columns["itemId"] != null && !objSurfaceField.isReadOnly)
                                 {
-                                    foreach (oSurfaceGridOptions objSurfaceGridOptions in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", parentSurface.recId.ToString(), "", "pal_", false))
+                                    foreach (oSurfaceGridOptions objSurfaceGridOptions in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", childSurface.recId.ToString(), "", "pal_", false))
                                     {
                                         // With edit type 3, the first row opens in the edit view
                                         // automatically.
                                         if (objSurfaceGridOptions.allowEdit && objSurfaceGridOptions.surfaceGridEditTypeId == 3)
                                         {
-                                            //auto edit modal if only 1 item and auto edit selected
                                             int itemId = int.Parse(dtGrid.Rows[0]["itemId"].ToString());
                                             System.Web.UI.WebControls.RepeaterItem item = rptRepeater.Items[0];
 
@@ -1374,10 +1364,10 @@ public partial class controls_surface_surface : ISurfaceBase
             if (SurfaceApp.isWizzard)
             {
                 if (SurfaceAppItem != null)
-                    isGetFromCRM = SurfaceAppItem.isWizardCompleted;
+                    isWizardCompleted = SurfaceAppItem.isWizardCompleted;
                 // The wizard buttons show only until the wizard is completed, and only for user
                 // type 1 or under GLOB-1.
-                if (!isGetFromCRM && (objUser.userType == 1 || setup.code == "GLOB-1"))
+                if (!isWizardCompleted && (objUser.userType == (int)pNums.UserType.RESPONDENT || setup.code == "GLOB-1"))
                 {
                     ArrayList alSurfaceFieldForTabs = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,parentId,surfaceFieldTypeId", SurfaceApp.recId + ",1,0," + 1, "sequence", "pal_", false);
                     pnlWizzardButtons.Visible = true;
@@ -1394,7 +1384,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     MaintainActiveTab(alSurfaceFieldForTabs, false);
                     SetTabsVisible(alSurfaceFieldForTabs, false);
                     if (setup.code == "SHOU-1" || setup.code == "GLOB-1")
-                        if (objUser.userType >= 2 && SurfaceApp.isWizzard && SurfaceAppItem != null)
+                        if (objUser.userType >= (int)pNums.UserType.Employee && SurfaceApp.isWizzard && SurfaceAppItem != null)
                         {
                             int firstAccessTab = 0;
                             foreach (oSurfaceField objSurfaceField in alSurfaceFieldForTabs)
@@ -1414,7 +1404,7 @@ public partial class controls_surface_surface : ISurfaceBase
                         }
                     // Under SHOU-1, users below type 2 get a single save button that validates
                     // every wizard tab on the client.
-                    if (setup.code == "SHOU-1" && objUser.userType < 2)
+                    if (setup.code == "SHOU-1" && objUser.userType < (int)pNums.UserType.Employee)
                     {
                         pnlFormButtons.Visible = false;
                         pnlFormButtonsSingleItem.Visible = true;
