@@ -19,10 +19,9 @@ public partial class controls_surface_surface : ISurfaceBase
     private bool SaveBubbleData(oSurfaceItem surfaceItem)
     {
         ArrayList fieldData = new ArrayList();
-        ArrayList surfaceFields = (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", surfaceItem.surfaceId.ToString(), "sequence", "pal_", false);
-        DataTable surfaceData = (DataTable)xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId", surfaceItem.surfaceId + "," + surfaceItem.recId, "recId", "pal_", false);
-        DataTable fieldDataTable = new DataTable();
-        fieldDataTable = surfaceData.Clone();
+        ArrayList surfaceFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", surfaceItem.surfaceId.ToString(), "sequence", "pal_", false);
+        DataTable surfaceData = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId", surfaceItem.surfaceId + "," + surfaceItem.recId, "recId", "pal_", false);
+        DataTable fieldDataTable = surfaceData.Clone();
         oSurfaceAction divideAction = new oSurfaceAction();
         oSurfaceAction lookupAction = new oSurfaceAction();
         foreach (oSurfaceAction sAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType", "1", "", "pal_", false))
@@ -67,7 +66,7 @@ public partial class controls_surface_surface : ISurfaceBase
                 fieldData.Add(surfaceFieldItem);
                 continue;
             }
-            switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), field.surfaceFieldTypeId))
+            switch ((pNums.FieldType)field.surfaceFieldTypeId)
             {
                 case pNums.FieldType.CHECK:
                     CheckBox c = (CheckBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
@@ -107,7 +106,6 @@ public partial class controls_surface_surface : ISurfaceBase
                         break;
                     }
                     decimal dNum;
-                    dNum = 0;
                     decimal.TryParse(dCmb.Text, out dNum);
                     surfaceFieldItem.surfaceFieldValueDecimal = dNum;
 
@@ -126,7 +124,6 @@ public partial class controls_surface_surface : ISurfaceBase
                         break;
                     }
                     int DdNum;
-                    DdNum = 0;
                     int.TryParse(Dcmb.SelectedValue, out DdNum);
                     surfaceFieldItem.surfaceFieldLookupID = DdNum;
 
@@ -180,11 +177,10 @@ public partial class controls_surface_surface : ISurfaceBase
                             // has been written yet, because the collection is saved only at the
                             // end, but any controlled-value counters updated earlier in the loop
                             // stay written.
-                            if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, true) == true)
+                            if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, true))
                                 return false;
                         }
                         int Num;
-                        Num = 0;
                         int.TryParse(cmb.Text, out Num);
                         surfaceFieldItem.surfaceFieldValueNum = Num;
                         if (field.isControlled)
@@ -231,7 +227,6 @@ public partial class controls_surface_surface : ISurfaceBase
                         break;
                     }
                     int rLook;
-                    rLook = 0;
                     int.TryParse(r.SelectedValue, out rLook);
                     surfaceFieldItem.surfaceFieldLookupID = rLook;
 
@@ -253,7 +248,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     if (field.isUnique)
                     {
                         string tVal = tCmb.Text;
-                        if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, false) == true)
+                        if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, false))
                             return false;
                     }
                     surfaceFieldItem.surfaceFieldValueChar = tCmb.Text;
@@ -289,13 +284,13 @@ public partial class controls_surface_surface : ISurfaceBase
 
                         foreach (oSurfaceField rsfield in surfaceFields)
                         {
-                            int divSource = 0;
-                            int.TryParse(field.actionValue, out divSource);
+                            int divisorId = 0;
+                            int.TryParse(field.actionValue, out divisorId);
                             decimal parsed = 0;
 
                             if (rsfield.recId == field.actionSource)
                             {
-                                switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), rsfield.surfaceFieldTypeId))
+                                switch ((pNums.FieldType)rsfield.surfaceFieldTypeId)
                                 {
                                     case pNums.FieldType.TBOX:
                                     case pNums.FieldType.INT:
@@ -311,9 +306,9 @@ public partial class controls_surface_surface : ISurfaceBase
                                 continue;
                             }
 
-                            if (divSource > 0 && rsfield.recId == divSource)
+                            if (divisorId > 0 && rsfield.recId == divisorId)
                             {
-                                switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), rsfield.surfaceFieldTypeId))
+                                switch ((pNums.FieldType)rsfield.surfaceFieldTypeId)
                                 {
                                     case pNums.FieldType.TBOX:
                                     case pNums.FieldType.INT:
@@ -389,44 +384,44 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     //Address
                 case pNums.FieldType.COMPOUND1:
-                    TextBox cmpuond1F1 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "1");
-                    TextBox cmpuond1F2 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "2");
-                    TextBox cmpuond1F3 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "3");
-                    TextBox cmpuond1F4 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "4");
-                    TextBox cmpuond1F5 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "5");
-                    TextBox cmpuond1F6 = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "6");
+                    TextBox addressStreet = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "1");
+                    TextBox addressCity = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "2");
+                    TextBox addressState = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "3");
+                    TextBox addressCode = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "4");
+                    TextBox addressCountry = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "5");
+                    TextBox addressMobile = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName + "6");
                     string address = string.Empty;
                     // Each part is written as "~n~text~|~". A missing control writes only the
                     // separator, so the positions of later parts still line up.
-                    if (cmpuond1F1 != null)
-                        address += "~1~" + cmpuond1F1.Text + "~|~";
+                    if (addressStreet != null)
+                        address += "~1~" + addressStreet.Text + "~|~";
                     else
                         address += "~|~";
-                    if (cmpuond1F2 != null)
-                        address += "~2~" + cmpuond1F2.Text + "~|~";
+                    if (addressCity != null)
+                        address += "~2~" + addressCity.Text + "~|~";
                     else
                         address += "~|~";
-                    if (cmpuond1F3 != null)
-                        address += "~3~" + cmpuond1F3.Text + "~|~";
+                    if (addressState != null)
+                        address += "~3~" + addressState.Text + "~|~";
                     else
                         address += "~|~";
-                    if (cmpuond1F4 != null)
-                        address += "~4~" + cmpuond1F4.Text + "~|~";
+                    if (addressCode != null)
+                        address += "~4~" + addressCode.Text + "~|~";
                     else
                         address += "~|~";
                     // An empty fifth address part is saved as "South Africa".
-                    if (cmpuond1F5 != null)
-                        if (cmpuond1F5.Text == string.Empty)
+                    if (addressCountry != null)
+                        if (addressCountry.Text == string.Empty)
                             address += "~5~South Africa~|~";
                         else
-                            address += "~5~" + cmpuond1F5.Text + "~|~";
+                            address += "~5~" + addressCountry.Text + "~|~";
                     else
                         address += "~|~";
-                    if (cmpuond1F6 != null)
-                        address += "~6~" + cmpuond1F6.Text;
+                    if (addressMobile != null)
+                        address += "~6~" + addressMobile.Text;
                     // The length check runs after Substring, so an address shorter than three
                     // characters throws before it is tested. When the last part ends in "~|~",
-                    // that separator is cut off; with F6 present, the string already ends in its
+                    // that separator is cut off; with the sixth part present, the string already ends in its
                     // text and is left as it is.
                     if (address.Substring(address.Length - 3).Equals("~|~") && address.Length > 3)
                         address = address.Substring(0, address.Length - 3);
@@ -504,7 +499,7 @@ public partial class controls_surface_surface : ISurfaceBase
         if (utils.verifySession("user"))
         {
             oUser user = (oUser)Session["user"];
-            if (user.userType == (int)pNums.UserType.RESPONDENT && mailSent == false)
+            if (user.userType == (int)pNums.UserType.RESPONDENT && !mailSent)
             {
                 mailSent = SendRegistrationEmail(fName, fSurname, fEmail, fPatientNumber, fCell, fRegDate);
             }
@@ -548,7 +543,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     ua.IsClone = this.ChildIsClone;
                     ua.IsChildSurface = true;
                     
-                    if ((Panel)ua.FindControl("pnlSurfaceFieldModal") != null)
+                    if (ua.FindControl("pnlSurfaceFieldModal") != null)
                         ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
 
                     string obj = string.Empty;
@@ -597,7 +592,7 @@ public partial class controls_surface_surface : ISurfaceBase
             {
                 foreach (oSurfaceGridOptions so in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", item.surfaceId.ToString(), "", "pal_", false))
                 {
-                    pNums.SurfaceGridEditType et = (pNums.SurfaceGridEditType)Enum.ToObject(typeof(pNums.SurfaceGridEditType), so.surfaceGridEditTypeId);
+                    pNums.SurfaceGridEditType et = (pNums.SurfaceGridEditType)so.surfaceGridEditTypeId;
                     // Only grids set to modal edit open the item here. Other edit types do
                     // nothing.
                     if (et == pNums.SurfaceGridEditType.MODAL)
@@ -617,7 +612,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             ua.SurfaceAppItemId = item.recId;
                             ua.IsChildSurface = true;
 
-                            if ((Panel)ua.FindControl("pnlSurfaceFieldModal") != null)
+                            if (ua.FindControl("pnlSurfaceFieldModal") != null)
                                 ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
 
                             string obj = string.Empty;
@@ -660,7 +655,6 @@ public partial class controls_surface_surface : ISurfaceBase
     protected string getTotalFor(string field, string formatString)
     {
         decimal total;
-        total = 0;
         // A field with no entry shows zero, because TryGetValue sets total to 0 when the key is
         // missing.
         SurfaceGridTotals.TryGetValue(field, out total);
@@ -670,7 +664,6 @@ public partial class controls_surface_surface : ISurfaceBase
     protected string getAverageFor(string field, string formatString)
     {
         decimal average;
-        average = 0;
         SurfaceGridAverages.TryGetValue(field, out average);
         return average.ToString(formatString);
     }

@@ -28,8 +28,7 @@ public partial class controls_surface_surface : ISurfaceBase
             oUser user = handler.ReturnUser();
             ArrayList fields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", _surfaceItem.surfaceId.ToString(), "sequence", "pal_", false);
             DataTable surfaceFieldData = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId", _surfaceItem.surfaceId + "," + _surfaceItem.recId, "recId", "pal_", false);
-            DataTable tmp = new DataTable();
-            tmp = surfaceFieldData.Clone();
+            DataTable tmp = surfaceFieldData.Clone();
             oSurfaceAction divideAction = new oSurfaceAction();
             oSurfaceAction lookupAction = new oSurfaceAction();
             // Divide and Lookup are identified by action name among the type 1 actions. If either
@@ -76,7 +75,7 @@ public partial class controls_surface_surface : ISurfaceBase
                         data.surfaceFieldID = _surfaceField.recId;
                         data.surfaceId = _surfaceItem.surfaceId;
                         data.surfaceItemId = _surfaceItem.recId;
-                        switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), _surfaceField.surfaceFieldTypeId))
+                        switch ((pNums.FieldType)_surfaceField.surfaceFieldTypeId)
                         {
                             #region case 3
                             case pNums.FieldType.Char:
@@ -233,10 +232,6 @@ public partial class controls_surface_surface : ISurfaceBase
 
                                             data.surfaceFieldValueNum = parentId;
                                         }
-                                        else
-                                        {
-
-                                        }
                                     }
                                 }
                                 break;
@@ -251,9 +246,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                     // Empty or invalid decimal input is stored as 0.
                                     decimal.TryParse(tb_dec.Text, out surfaceFieldValueDecimal);
                                     data.surfaceFieldValueDecimal = surfaceFieldValueDecimal;
-                                }
-                                else
-                                {
                                 }
                                 break;
                             #endregion
@@ -278,9 +270,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                         TextBox tb_reason = (TextBox)pnlSurfaceForm.FindControl("reason" + _surfaceField.surfaceFieldName);
                                         if (tb_reason != null)
                                             data.surfaceFieldValueChar = tb_reason.Text;
-                                        else
-                                        {
-                                        }
                                     }
                                 }
                                 break;
@@ -305,9 +294,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                         }
                                     }
                                     data.surfaceFieldValueChar = values;
-                                }
-                                else
-                                {
                                 }
                                 break;
                             #endregion
@@ -353,9 +339,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                     }
                                     data.surfaceFieldValueBool = cb.Checked;
                                 }
-                                else
-                                {
-                                }
                                 break;
                             #endregion
 
@@ -370,9 +353,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                     TextBox tb_reason = (TextBox)pnlSurfaceForm.FindControl("reason" + _surfaceField.surfaceFieldName);
                                     if (tb_reason != null)
                                         data.surfaceFieldValueChar = tb_reason.Text;
-                                    else
-                                    {
-                                    }
                                 }
                                 break;
                             #endregion
@@ -382,9 +362,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                 HtmlTextArea mtxt = (HtmlTextArea)pnlSurfaceForm.FindControl(_surfaceField.surfaceFieldName);
                                 if (mtxt != null)
                                     data.surfaceFieldValueChar = mtxt.Value;
-                                else
-                                {
-                                }
                                 break;
                             #endregion
                             #region case 14
@@ -409,16 +386,13 @@ public partial class controls_surface_surface : ISurfaceBase
                                         {
                                             if (tmpField.recId == _surfaceField.actionSource)
                                             {
-                                                switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), tmpField.surfaceFieldTypeId))
+                                                switch ((pNums.FieldType)tmpField.surfaceFieldTypeId)
                                                 {
                                                     case pNums.FieldType.Char:
                                                         TextBox tb_srcChr = (TextBox)pnlSurfaceForm.FindControl(tmpField.surfaceFieldName);
                                                         decimal tmpValChr;
                                                         if (tb_srcChr != null && Decimal.TryParse(tb_srcChr.Text, out tmpValChr))
                                                             v1 = tmpValChr;
-                                                        else
-                                                        {
-                                                        }
                                                         break;
                                                     case pNums.FieldType.Number:
                                                         TextBox tb_srcNum = (TextBox)pnlSurfaceForm.FindControl(tmpField.surfaceFieldName);
@@ -447,7 +421,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                                 int.TryParse(_surfaceField.actionValue, out divisorId);
                                                 if (divisorId > 0 && tmpField.recId == divisorId)
                                                 {
-                                                    switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), tmpField.surfaceFieldTypeId))
+                                                    switch ((pNums.FieldType)tmpField.surfaceFieldTypeId)
                                                     {
                                                         case pNums.FieldType.Char:
                                                             TextBox tb_srcChr = (TextBox)pnlSurfaceForm.FindControl(tmpField.surfaceFieldName);
@@ -474,7 +448,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         // Either side missing or a zero divisor stores an empty
                                         // string instead of dividing, so there is no
                                         // division-by-zero exception.
-                                        if ((v1.HasValue && v2.HasValue) && ((decimal)v2) != 0)
+                                        if ((v1.HasValue && v2.HasValue) && v2 != 0)
                                         {
                                             if (isDecVal)
                                                 data.surfaceFieldValueChar = utils.returnFormattedDecimal((v1 / v2).ToString(), false);
@@ -496,9 +470,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                                 if (tb_srcNum != null)
                                                 {
                                                     numberResult = Decimal.TryParse(tb_srcNum.Text, out result);
-                                                }
-                                                else
-                                                {
                                                 }
                                                 break;
                                             }
@@ -664,9 +635,6 @@ public partial class controls_surface_surface : ISurfaceBase
                                         }
                                         data.surfaceFieldValueChar = cbPanelResult;
                                     }
-                                    else
-                                    {
-                                    }
                                 }
                                 break;
                             #endregion
@@ -734,14 +702,14 @@ public partial class controls_surface_surface : ISurfaceBase
                             #region case 28
                             case pNums.FieldType.Module:
                                 string moduleType = string.Empty;
-                                string moduleId = string.Empty;
+                                string moduleControlId = string.Empty;
                                 // The module id is kept in controlledValue. If more than one
                                 // module matches, the last one wins. If none matches, the type
                                 // stays empty and the control lookup uses only the field name.
                                 foreach (oModule m in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", _surfaceField.controlledValue, "", "pal_", false))
                                 {
                                     moduleType = m.module;
-                                    moduleId = m.objectName + _surfaceField.surfaceFieldName;
+                                    moduleControlId = m.objectName + _surfaceField.surfaceFieldName;
                                 }
 
                                 // The body map saves itself client side after the postback through
@@ -757,7 +725,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     // Other modules are located by object name plus field name and
                                     // fill data themselves through SaveControlData, resolved at
                                     // runtime through dynamic.
-                                    dynamic d = this.FindControl(moduleId);
+                                    dynamic d = this.FindControl(moduleControlId);
                                     if (d != null)
                                     {
                                         d.SaveControlData(ref data);
@@ -776,7 +744,7 @@ public partial class controls_surface_surface : ISurfaceBase
             // Only user type 1 triggers the registration email, and only when EmailSent was
             // unchecked on the form. The patient details gathered from the named fields during the
             // loop are passed in, so any of them left blank on the form are sent as empty strings.
-            if (user.userType == 1 && !mailSent)
+            if (user.userType == (int)pNums.UserType.RESPONDENT && !mailSent)
             {
                 mailSent = SendRegistrationEmail(name, surname, email, patientNumber, cellnumber, regDate);
             }
@@ -784,7 +752,7 @@ public partial class controls_surface_surface : ISurfaceBase
                 emailSentData.surfaceFieldValueBool = emailSentBox.Checked = mailSent;
 
             //link the surfaceItem to a patient
-            if (SurfaceApp.linkUser && user.userType == 1)
+            if (SurfaceApp.linkUser && user.userType == (int)oUser.enumtype.ROAM)
                 _surfaceItem.userLink = user.recId;
 
             return true;
