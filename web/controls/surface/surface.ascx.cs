@@ -29,7 +29,6 @@ public partial class controls_surface_surface : ISurfaceBase
 	public override void ReloadControl(oSurfaceItem item, bool isView, bool isNew, bool isPersisting = false)
 	{
 		oUser u = handler.ReturnUser();
-		int total = 0;
 		// Defaults to 50 rows per page unless the grid options set a positive count; the dropdown
 		// is synced only if it offers that value.
 		int pageCount = 50;
@@ -42,7 +41,7 @@ public partial class controls_surface_surface : ISurfaceBase
 		btnNew.Visible = (u.userType >= MainGridOptions.addAccessType);
 		// The start index passed here is ignored for top-level surfaces, which recompute it from
 		// the page number box.
-		BindSurfaceGrid(total, pageCount);
+		BindSurfaceGrid(0, pageCount);
 		BindSurfaceGridColumnFilters(false);
 
 		// A persisting refresh rebinds the grid only and leaves the visible panel unchanged.
@@ -51,8 +50,8 @@ public partial class controls_surface_surface : ISurfaceBase
 			// show surface item depending on record id
 			if (item.recId > 0 | isNew)
 			{
-				// Only user types above 2 get the field editing tools and the layout toggle.
-				if (u.userType > 2)
+				// Only user types above Employee get the field editing tools and the layout toggle.
+				if (u.userType > (int)pNums.UserType.Employee)
 				{
 					this.BindFieldTypes();
 					this.BindSequence();
@@ -123,10 +122,10 @@ public partial class controls_surface_surface : ISurfaceBase
 						this.pnlSurfaceGridFilter.Visible = false;
 						foreach (oSurface s in MainSurface)
 						{
-							// Only active fields of type 11 on the parent surface, in sequence
+							// Only active child-form fields on the parent surface, in sequence
 							// order, are checked; the first whose relational surface matches this
 							// surface wins and the loop stops.
-							foreach (oSurfaceField field in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", base.ParentSurfaceId.ToString() + ",1,11", "sequence", "pal_", false))
+							foreach (oSurfaceField field in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", base.ParentSurfaceId.ToString() + ",1," + (int)SQLHelper.SQLDataTypeEnum.SQLChildFormData, "sequence", "pal_", false))
 							{
 								if (field.relationalSurface == s.name)
 								{
@@ -159,7 +158,7 @@ public partial class controls_surface_surface : ISurfaceBase
 										if (base.RowLimit == 1 && data.Rows.Count == 1)
 										{
 											// set surface app item when there is a one to one relationship between surface and item based on the relational value
-											foreach (oSurfaceItem item in framework_business.xData.GetTypedByCriteriaSpecific("rcId", typeof(oSurfaceItem), "recId", data.Rows[0][0].ToString(), "", "pal_", false))
+											foreach (oSurfaceItem item in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", data.Rows[0][0].ToString(), "", "pal_", false))
 											{
 												base.SurfaceAppItem = item;
 												break; // done set one to one match item
@@ -238,7 +237,7 @@ public partial class controls_surface_surface : ISurfaceBase
 					if (utils.verifySession("user"))
 						user = (oUser)Session["user"];
 					// filter for restricted surface
-					if (surf.linkUser && user.userType == 1)
+					if (surf.linkUser && user.userType == (int)oUser.enumtype.ROAM)
 						currentUserId = user.recId;
 					// get the total record count of the query for paging
 					// check if the user grid filters are set
@@ -272,7 +271,7 @@ public partial class controls_surface_surface : ISurfaceBase
 					if (pgValue > 0)
 						startIndex = (pgValue - 1) * maxRecords;
 					else
-						startIndex = 0 * maxRecords;
+						startIndex = 0;
 
 					if (pgValue > 0)
 						txbPageNumber.Value = pgValue.ToString();

@@ -35,14 +35,14 @@ public partial class controls_surface_surface : ISurfaceBase
                         HtmlGenericControl divSurfaceField = null;
                         Panel pnlGrid = null;
                         Panel pnlCompare = null;
-                        Panel pnlSurfaceForm = null;
+                        Panel pnlChildForm = null;
 
                         if (this.pnlSurfaceForm.Visible)
                         {
                             if (this.pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName) != null) divSurfaceField = (HtmlGenericControl)this.pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName);
                             if (this.pnlSurfaceForm.FindControl("pnlSurfaceGrid_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlGrid = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceGrid_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                             if (this.pnlSurfaceForm.FindControl("pnlSurfaceCompare_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlCompare = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceCompare_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
-                            if (this.pnlSurfaceForm.FindControl("pnlSurfaceForm_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlSurfaceForm = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceForm_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
+                            if (this.pnlSurfaceForm.FindControl("pnlSurfaceForm_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceForm_" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
 
                             if (this.pnlSurfaceForm.FindControl("up" + picker.surfaceFieldName) != null) up = (UpdatePanel)this.pnlSurfaceForm.FindControl("up" + picker.surfaceFieldName);
                         }
@@ -51,7 +51,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             if (this.pnlSurfaceForm.FindControl("divv" + surfaceField.surfaceFieldName) != null) divSurfaceField = (HtmlGenericControl)this.pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName);
                             if (this.pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlGrid = (Panel)this.pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                             if (this.pnlSurfaceForm.FindControl("pnlSurfaceCompare_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlCompare = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceCompare_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
-                            if (this.pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlSurfaceForm = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
+                            if (this.pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)this.pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + this.SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
 
                             if (this.pnlSurfaceForm.FindControl("upv" + picker.surfaceFieldName) != null) up = (UpdatePanel)this.pnlSurfaceForm.FindControl("upv" + picker.surfaceFieldName);
                         }
@@ -61,7 +61,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                         #endregion
 
-                        DataTable dt = new DataTable();
+                        DataTable dt;
                         int relationalSurfaceId = 0;
                         oSurface relationalSurface = new oSurface();
 
@@ -76,9 +76,9 @@ public partial class controls_surface_surface : ISurfaceBase
                             break;
                         
 
-                        int RowLimit = 0;
+                        int rowLimit = 0;
 
-                        int.TryParse(surfaceField.relationalValues, out RowLimit);
+                        int.TryParse(surfaceField.relationalValues, out rowLimit);
 
                         List<oDynamicParam> paramsList = new List<oDynamicParam>();
                         oDynamicParam paramEntity = new oDynamicParam();
@@ -93,7 +93,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                         paramEntity = new oDynamicParam();
                         paramEntity.paramDisplayName = "RowLimit";
-                        paramEntity.paramObject = RowLimit;
+                        paramEntity.paramObject = rowLimit;
                         paramsList.Add(paramEntity);
 
                         dt = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", paramsList, "pal_", false);
@@ -196,9 +196,9 @@ public partial class controls_surface_surface : ISurfaceBase
                             }
                         }
 
-                        if (surfaceField.relationalValues == "1" && pnlSurfaceForm != null)
+                        if (surfaceField.relationalValues == "1" && pnlChildForm != null)
                         {
-                            pnlSurfaceForm.Visible = true;
+                            pnlChildForm.Visible = true;
 
                             //ATTEMPT TO POPULATE CHILD FORM IF RELATIONAL VALUES == 1
                             if (dt.Rows.Count > 0)
@@ -296,7 +296,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
         return retVal;
 
-    }//BuildSurfaceGridFilter
+    }
 
     private void BindSurfaceGridColumnFilters(bool retainSelections)
     {
@@ -475,4 +475,4 @@ public partial class controls_surface_surface : ISurfaceBase
     }
 
 
-}//class
+}
