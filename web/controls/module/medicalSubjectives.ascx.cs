@@ -84,7 +84,7 @@ public partial class controls_module_medicalSubjectives : System.Web.UI.UserCont
 
     private void FillChart()
     {
-        var labelSize = 12;
+        var markerSize = 12;
         try
         {
             HtmlChartHolder.Visible = true;
@@ -102,20 +102,20 @@ public partial class controls_module_medicalSubjectives : System.Web.UI.UserCont
                     series.LabelsAppearance.Visible = false;
                     series.TooltipsAppearance.Visible = false;
                     series.LineAppearance.Width = 4;
-                    series.MarkersAppearance.Size = labelSize;
+                    series.MarkersAppearance.Size = markerSize;
                     foreach (DataRow row in DtSubjectives.Rows)
                     {
-                        // Null measurements become 0 and are left out of the series by the weight
+                        // Null measurements become 0 and are left out of the series by the measure
                         // > 0 check; decimal values are kept as they are.
-                        var weight = (row[DtSubjectives.Columns[i + 1]] is System.DBNull) ? 0 : Convert.ToDecimal(row[DtSubjectives.Columns[i + 1]]);
-                        var dt = Convert.ToDateTime(row["date"].ToString());
+                        var measure = (row[DtSubjectives.Columns[i + 1]] is System.DBNull) ? 0 : Convert.ToDecimal(row[DtSubjectives.Columns[i + 1]]);
+                        var date = Convert.ToDateTime(row["date"].ToString());
 
                         // The X value is milliseconds since 1970-01-01, without any time zone
                         // conversion. For example, 1970-01-02 00:00 gives 86,400,000.
-                        var timestamp = dt.Subtract(new DateTime(1970, 1, 1));
+                        var timestamp = date.Subtract(new DateTime(1970, 1, 1));
 
-                        var newItem = new ScatterSeriesItem(Convert.ToDecimal(timestamp.TotalMilliseconds), weight);
-                        if (weight > 0)
+                        var newItem = new ScatterSeriesItem(Convert.ToDecimal(timestamp.TotalMilliseconds), measure);
+                        if (measure > 0)
                             series.SeriesItems.Add(newItem);
                     }
 

@@ -41,14 +41,14 @@ public partial class controls_module_report : System.Web.UI.UserControl
                     // becomes a Yes/No summary over all child rows instead of a single value.
                     if (mainSurfaceId != rptField.surfaceId)
                     {
-                        var isKo = true;
-                        var dtSurfaceData2 = new DataTable();
+                        var isOk = true;
+                        DataTable dtChildData;
                         // Child data is cached in ViewState for the current main row and child
                         // surface (its id is the table's name); BindReportGrid clears it before
                         // each row so one row's children are not reused for the next.
                         if (ViewState["ChildData"] != null && ((DataTable)ViewState["ChildData"]).TableName == rptField.surfaceId.ToString())
                         {
-                            dtSurfaceData2 = (DataTable)ViewState["ChildData"];
+                            dtChildData = (DataTable)ViewState["ChildData"];
                         }
                         else
                         {
@@ -89,15 +89,15 @@ public partial class controls_module_report : System.Web.UI.UserControl
                             };
                             sqlParameters.Add(gridOnly);
 
-                            dtSurfaceData2 = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", sqlParameters, "pal_", false);
-                            dtSurfaceData2.TableName = rptField.surfaceId.ToString();
-                            ViewState["ChildData"] = dtSurfaceData2;
+                            dtChildData = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", sqlParameters, "pal_", false);
+                            dtChildData.TableName = rptField.surfaceId.ToString();
+                            ViewState["ChildData"] = dtChildData;
                         }
                         // Only the first matching surface field is examined, because of the break
                         // at the end of this loop.
                         foreach (oSurfaceField sField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,recId", rptField.surfaceId + "," + rptField.surfaceFieldId, "", "pal_", false))
                         {
-                            foreach (DataColumn c in dtSurfaceData2.Columns)
+                            foreach (DataColumn c in dtChildData.Columns)
                             {
                                 if (c.ColumnName == sField.surfaceFieldName)
                                 {
@@ -105,12 +105,12 @@ public partial class controls_module_report : System.Web.UI.UserControl
                                     // or "N/A"; any other value, including empty, gives "No". With
                                     // no child rows, or no matching column, the result stays
                                     // "Yes".
-                                    foreach (DataRow r in dtSurfaceData2.Rows)
+                                    foreach (DataRow r in dtChildData.Rows)
                                     {
                                         var fieldValue = r[c.ColumnName].ToString();
                                         if (fieldValue != "Yes" && fieldValue != "N/A")
                                         {
-                                            isKo = false;
+                                            isOk = false;
                                             break;
                                         }
                                     }
@@ -120,7 +120,7 @@ public partial class controls_module_report : System.Web.UI.UserControl
                             break;
                         }
 
-                        value = isKo ? "Yes" : "No";
+                        value = isOk ? "Yes" : "No";
                     }
                     else
                     {
@@ -242,7 +242,7 @@ public partial class controls_module_report : System.Web.UI.UserControl
                     // makes the indexer throw, and that error is caught below.
                     if (setupClient.code == "STUD-1" && report.name.Contains("Document"))
                     {
-                        var isKo = true;
+                        var isOk = true;
                         foreach (DataColumn c in dt.Columns)
                         {
                             if (c.ColumnName == "Status" || c.ColumnName.EndsWith("Name") || c.ColumnName.EndsWith("Surname"))
@@ -251,12 +251,12 @@ public partial class controls_module_report : System.Web.UI.UserControl
                             }
                             if (newRow[c] != null && !(newRow[c].ToString() == "Yes" || newRow[c].ToString() == "N/A"))
                             {
-                                isKo = false;
+                                isOk = false;
                                 break;
                             }
                         }
                         if (newRow["Status"] != null)
-                            newRow["Status"] = (isKo ? "Yes" : "No");
+                            newRow["Status"] = (isOk ? "Yes" : "No");
                     }
                     dt.Rows.Add(newRow);
                 }
