@@ -86,25 +86,25 @@ namespace ASP {
             // or SQLServer, the event is not raised
         }
         #region appRestart
-        //scheduled app recycle with writing string to log
+        //hourly run: claims-switch responses, loyalty mail, then a request to the site itself
         public void RemovedCallback(string k, object v, System.Web.Caching.CacheItemRemovedReason r) {
             reason = r;
 
             // Scheduled work runs only when no debugger is attached; otherwise the callback does
             // nothing, not even the self-request.
             if (!Debugger.IsAttached) { //trying to avoid performing this in local enviroment
-                if (!processResponseActive) {   //trying to block multiple triggers in 1said
+                if (!processResponseActive) {   //trying to block multiple triggers in 1sec.
                     try {
                         // A missing setting or "0" turns delayed response processing off; any
                         // other value turns it on.
                         if (ConfigurationManager.AppSettings["MediSwitchResponses"] != null && ConfigurationManager.AppSettings["MediSwitchResponses"] != "0") {
                             processResponseActive = true;   //trying to block multiple triggers in 1sec.
-                            MediSwitch MediSwitchClass = new MediSwitch();
+                            MediSwitch mediSwitch = new MediSwitch();
 
 							// Delayed responses are processed only while the switch service
 							// reports itself online; otherwise they wait for a later run.
-							if( MediSwitchClass.isOnline() ) {   //checking online status
-								MediSwitchClass.ProcessDelayed();
+							if( mediSwitch.isOnline() ) {   //checking online status
+								mediSwitch.ProcessDelayed();
 							}
                         }
                     }
@@ -123,16 +123,16 @@ namespace ASP {
                                 // Local server time. Since the timer fires about once an hour, a
                                 // setting of 9 sends mail only on the run that lands between 09:00
                                 // and 09:59.
-                                int HourDue = DateTime.Now.Hour;
+                                int currentHour = DateTime.Now.Hour;
 
                                 // A non-numeric hour throws here and is swallowed below, so no
                                 // loyalty mail is sent.
-                                int checkHour = Convert.ToInt32(ConfigurationManager.AppSettings["loyaltyEmailHour"].ToString());
+                                int dueHour = Convert.ToInt32(ConfigurationManager.AppSettings["loyaltyEmailHour"]);
 
-                                if (HourDue == checkHour) {
+                                if (currentHour == dueHour) {
                                     processLoyaltyResponseActive = true;
-                                    Loyalty LoyaltyClass = new Loyalty();
-                                    LoyaltyClass.SendLoyaltyMembers();
+                                    Loyalty loyalty = new Loyalty();
+                                    loyalty.SendLoyaltyMembers();
                                 }
 
 
