@@ -33,7 +33,7 @@ public partial class Admin : System.Web.UI.Page
         if (!utils.verifySession("user"))
             Response.Redirect("/admin");
         else
-            if (((oUser)Session["user"]).userType != pNums.UserType.Administrator.GetHashCode())
+            if (((oUser)Session["user"]).userType != (int)pNums.UserType.Administrator)
                 Response.Redirect("/home");
     }
 }

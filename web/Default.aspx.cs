@@ -56,11 +56,9 @@ public partial class _Default : System.Web.UI.Page
             if (!this.Page.IsPostBack)
             {
                 // Check if user is logged in
-                bool isSecure = false;
-                if (utils.verifySession("user"))
-                    isSecure = true;
+                bool isSecure = utils.verifySession("user");
 
-                // Check if user is a task Administrator - Administrators and Doctors
+                // Hidden unless the check below shows it
                 divAddTask.Visible = false;
 
                 // Set content
@@ -75,7 +73,7 @@ public partial class _Default : System.Web.UI.Page
                         Response.Redirect("/admin");
 
                 // Load Banners
-                lblBanners.Text = handler.ReturnBannerCarousel(pNums.BannerType.Home.GetHashCode(), "Slider", true, true, true);
+                lblBanners.Text = handler.ReturnBannerCarousel((int)pNums.BannerType.Home, "Slider", true, true, true);
 
                 // Load Content - Loop through Content
                 foreach (oContent c in xData.GetTypedByCriteriaSpecific("recId", typeof(oContent), "isActive", "1", "sequence", "pal_", false))
@@ -139,9 +137,9 @@ public partial class _Default : System.Web.UI.Page
             // Check if user is a task Administrator - Administrators and Doctors
             if (utils.verifySession("user"))
             {
-                oUser oUser = ( oUser ) Session["user"];
+                oUser user = ( oUser ) Session["user"];
 
-                if (oUser.userType == pNums.UserType.Administrator.GetHashCode() || oUser.userType == pNums.UserType.Doctor.GetHashCode())
+                if (user.userType == (int)pNums.UserType.Administrator || user.userType == (int)pNums.UserType.Doctor)
                 {
                     // Check if module active
                     ArrayList modList = xData.GetTypedByCriteriaBegins("recId", typeof(oModule), "module", "Tasks", "", "pal_", false);
@@ -178,7 +176,7 @@ public partial class _Default : System.Web.UI.Page
                 strBuild.AppendLine("</div></div>");
 
                 // 100% Image
-                if (o.layoutTypeId == pNums.LayoutType.Full.GetHashCode())
+                if (o.layoutTypeId == (int)pNums.LayoutType.Full)
                 {
                     foreach (oPromotionFile f in xData.GetTypedByCriteriaSpecific("recId", typeof(oPromotionFile), "promotionId,isActive", o.recId + ",1", "fileName", "pal_", false))
                     {
@@ -190,7 +188,7 @@ public partial class _Default : System.Web.UI.Page
                     }
                 }
 
-                if (o.layoutTypeId == pNums.LayoutType.Double.GetHashCode())
+                if (o.layoutTypeId == (int)pNums.LayoutType.Double)
                 {
                     int counter = 1;
                     foreach (oPromotionFile f in xData.GetTypedByCriteriaSpecific("recId", typeof(oPromotionFile), "promotionId,isActive", o.recId + ",1", "fileName", "pal_", false))
@@ -229,7 +227,7 @@ public partial class _Default : System.Web.UI.Page
             // Set Canvas
             int iCanvasId = -1;
 
-            // Load Temporary Test File
+            // Name of the temporary snapshot image
             String snapshotFileName = "canvas" + iCanvasId + "_tmp" + DateTime.Now.ToString("yyyyMMddhhmmssff");
 
             // Store variable

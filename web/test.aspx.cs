@@ -21,7 +21,7 @@ public partial class Test : System.Web.UI.Page
 
             oUser oNew = new oUser();
             oNew.customerCode = "GLOB-1";
-            oNew.userType = pNums.UserType.Employee.GetHashCode();
+            oNew.userType = (int)pNums.UserType.Employee;
             oNew.name = oOld.userFirstname;
             oNew.surname = oOld.userLastname;
             oNew.email = oOld.userEmailAddress;
