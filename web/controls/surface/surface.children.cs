@@ -87,32 +87,32 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     break;
                 case pNums.FieldType.DATE:
-                    TextBox dt = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (dt == null)
+                    TextBox tb_date = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tb_date == null)
                     {
                         break;
                     }
-                    if (dt.Text != string.Empty)
-                        surfaceFieldItem.surfaceFieldValueDate = utils.formatStringToDate(dt.Text);
+                    if (tb_date.Text != string.Empty)
+                        surfaceFieldItem.surfaceFieldValueDate = utils.formatStringToDate(tb_date.Text);
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_RegistrationDate")
-                        fRegDate = dt.Text;
+                        fRegDate = tb_date.Text;
                     break;
                 case pNums.FieldType.DATETIME:
                     break;
                 case pNums.FieldType.DECIMAL:
-                    TextBox dCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (dCmb == null)
+                    TextBox tb_dec = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tb_dec == null)
                     {
                         break;
                     }
                     decimal dNum;
-                    decimal.TryParse(dCmb.Text, out dNum);
+                    decimal.TryParse(tb_dec.Text, out dNum);
                     surfaceFieldItem.surfaceFieldValueDecimal = dNum;
 
                     break;
                 case pNums.FieldType.EINT:
-                    DropDownList Dcmb = (DropDownList)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (Dcmb == null)
+                    DropDownList ddl_list = (DropDownList)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (ddl_list == null)
                     {
                         break;
                     }
@@ -120,19 +120,19 @@ public partial class controls_surface_surface : ISurfaceBase
                     // One without it stores a lookup id plus an optional reason text.
                     if (field.relationalObject.Length > 0 && field.relationalObject != "0")
                     {
-                        surfaceFieldItem.surfaceFieldValueChar = Dcmb.SelectedValue.ToString();
+                        surfaceFieldItem.surfaceFieldValueChar = ddl_list.SelectedValue.ToString();
                         break;
                     }
-                    int DdNum;
-                    int.TryParse(Dcmb.SelectedValue, out DdNum);
-                    surfaceFieldItem.surfaceFieldLookupID = DdNum;
+                    int lookupId;
+                    int.TryParse(ddl_list.SelectedValue, out lookupId);
+                    surfaceFieldItem.surfaceFieldLookupID = lookupId;
 
-                    TextBox Dc = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
-                    if (Dc == null)
+                    TextBox tb_reason = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
+                    if (tb_reason == null)
                     {
                         break;
                     }
-                    surfaceFieldItem.surfaceFieldValueChar = Dc.Text;
+                    surfaceFieldItem.surfaceFieldValueChar = tb_reason.Text;
                     break;
                 case pNums.FieldType.LIST:
                     ListBox lst = (ListBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
@@ -153,16 +153,16 @@ public partial class controls_surface_surface : ISurfaceBase
                     surfaceFieldItem.surfaceFieldValueChar = lstvalues;
                     break;
                 case pNums.FieldType.LONGSTRING:
-                    HtmlTextArea lob = (HtmlTextArea)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (lob == null)
+                    HtmlTextArea mtxt = (HtmlTextArea)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (mtxt == null)
                     {
                         break;
                     }
-                    surfaceFieldItem.surfaceFieldValueChar = lob.Value;
+                    surfaceFieldItem.surfaceFieldValueChar = mtxt.Value;
                     break;
                 case pNums.FieldType.INT:
-                    TextBox cmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (cmb == null)
+                    TextBox tb_num = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tb_num == null)
                     {
                         break;
                     }
@@ -172,7 +172,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     {
                         if (field.isUnique)
                         {
-                            string tVal = cmb.Text;
+                            string tVal = tb_num.Text;
                             // A duplicate unique value aborts the whole save with false. Nothing
                             // has been written yet, because the collection is saved only at the
                             // end, but any controlled-value counters updated earlier in the loop
@@ -181,7 +181,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                 return false;
                         }
                         int Num;
-                        int.TryParse(cmb.Text, out Num);
+                        int.TryParse(tb_num.Text, out Num);
                         surfaceFieldItem.surfaceFieldValueNum = Num;
                         if (field.isControlled)
                         {
@@ -230,37 +230,37 @@ public partial class controls_surface_surface : ISurfaceBase
                     int.TryParse(r.SelectedValue, out rLook);
                     surfaceFieldItem.surfaceFieldLookupID = rLook;
 
-                    TextBox rc = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
-                    if (rc == null)
+                    TextBox tb_radioReason = (TextBox)pnlSurfaceForm.FindControl("reason" + field.surfaceFieldName);
+                    if (tb_radioReason == null)
                     {
                         break;
                     }
-                    surfaceFieldItem.surfaceFieldValueChar = rc.Text;
+                    surfaceFieldItem.surfaceFieldValueChar = tb_radioReason.Text;
                     break;
                 case pNums.FieldType.RICHTEXT:
                     break;
                 case pNums.FieldType.TBOX:
-                    TextBox tCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (tCmb == null)
+                    TextBox tb_chr = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (tb_chr == null)
                     {
                         break;
                     }
                     if (field.isUnique)
                     {
-                        string tVal = tCmb.Text;
+                        string tVal = tb_chr.Text;
                         if (this.IsDuplicate(surfaceFieldItem.surfaceItemId, field, tVal, false))
                             return false;
                     }
-                    surfaceFieldItem.surfaceFieldValueChar = tCmb.Text;
+                    surfaceFieldItem.surfaceFieldValueChar = tb_chr.Text;
 
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_FirstNames")
-                        fName = tCmb.Text;
+                        fName = tb_chr.Text;
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_Surname")
-                        fSurname = tCmb.Text;
+                        fSurname = tb_chr.Text;
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_EmailAddress")
-                        fEmail = tCmb.Text;
+                        fEmail = tb_chr.Text;
                     if (field.surfaceFieldName == "PatientInformation_PatientDetails_MobileNumber")
-                        fCell = tCmb.Text;
+                        fCell = tb_chr.Text;
 
                     break;
                 case pNums.FieldType.TCLOB:
@@ -268,8 +268,8 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     break;
                 case pNums.FieldType.TDEC:
-                    TextBox tdCmb = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
-                    if (tdCmb == null)
+                    TextBox spTxt = (TextBox)pnlSurfaceForm.FindControl(field.surfaceFieldName);
+                    if (spTxt == null)
                     {
                         break;
                     }
@@ -325,11 +325,11 @@ public partial class controls_surface_surface : ISurfaceBase
                         // box is cleared, so division by zero cannot occur.
                         if (valAmount.HasValue && divAmount.HasValue && divAmount != 0)
                         {
-                            tdCmb.Text = utils.returnFormattedDecimal((valAmount / divAmount).ToString(), false);
+                            spTxt.Text = utils.returnFormattedDecimal((valAmount / divAmount).ToString(), false);
                         }
                         else
                         {
-                            tdCmb.Text = "";
+                            spTxt.Text = "";
                         }
                     }
                     else if (field.actionType == 1 && field.action == lookupAction.recId)
@@ -364,13 +364,13 @@ public partial class controls_surface_surface : ISurfaceBase
                         // Free text that does not parse as a decimal is kept in the char column,
                         // so it is not lost.
                         decimal number = 0;
-                        if (decimal.TryParse(tdCmb.Text, out number))
+                        if (decimal.TryParse(spTxt.Text, out number))
                         {
                             surfaceFieldItem.surfaceFieldValueDecimal = number;
                         }
                         else
                         {
-                            surfaceFieldItem.surfaceFieldValueChar = tdCmb.Text;
+                            surfaceFieldItem.surfaceFieldValueChar = spTxt.Text;
                         }
                     }
                     break;
@@ -546,10 +546,10 @@ public partial class controls_surface_surface : ISurfaceBase
                     if (ua.FindControl("pnlSurfaceFieldModal") != null)
                         ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
 
-                    string obj = string.Empty;
+                    string idSuffix = string.Empty;
                     if (this.IsChildSurface)
                     {
-                        obj = "Sub";
+                        idSuffix = "Sub";
                         ua.IsSubChildSurface = true;
                     }
 
@@ -557,11 +557,11 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     // The host names end in "Sub" when this control is itself a child, so a
                     // grandchild goes into the nested dialog and does not replace its parent.
-                    if (this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder != null)
+                    if (this.Parent.FindControl("plcChildApp" + idSuffix) as PlaceHolder != null)
                     {
-                        PlaceHolder children = this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder;
-                        Label lbl = this.Parent.FindControl("lblChildAppTitle" + obj) as Label;
-                        UpdatePanel upd = this.Parent.FindControl("upChildApp" + obj) as UpdatePanel;
+                        PlaceHolder children = this.Parent.FindControl("plcChildApp" + idSuffix) as PlaceHolder;
+                        Label lbl = this.Parent.FindControl("lblChildAppTitle" + idSuffix) as Label;
+                        UpdatePanel upd = this.Parent.FindControl("upChildApp" + idSuffix) as UpdatePanel;
 
                         // Clearing first means the dialog holds only one child surface at a time.
                         children.Controls.Clear();
@@ -615,17 +615,17 @@ public partial class controls_surface_surface : ISurfaceBase
                             if (ua.FindControl("pnlSurfaceFieldModal") != null)
                                 ((Panel)ua.FindControl("pnlSurfaceFieldModal")).Visible = false;
 
-                            string obj = string.Empty;
+                            string idSuffix = string.Empty;
                             if (this.IsChildSurface)
                             {
-                                obj = "Sub";
+                                idSuffix = "Sub";
                                 ua.IsSubChildSurface = true;
                             }
-                            if (this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder != null)
+                            if (this.Parent.FindControl("plcChildApp" + idSuffix) as PlaceHolder != null)
                             {
-                                PlaceHolder children = this.Parent.FindControl("plcChildApp" + obj) as PlaceHolder;
-                                Label lbl = this.Parent.FindControl("lblChildAppTitle" + obj) as Label;
-                                UpdatePanel upd = this.Parent.FindControl("upChildApp" + obj) as UpdatePanel;
+                                PlaceHolder children = this.Parent.FindControl("plcChildApp" + idSuffix) as PlaceHolder;
+                                Label lbl = this.Parent.FindControl("lblChildAppTitle" + idSuffix) as Label;
+                                UpdatePanel upd = this.Parent.FindControl("upChildApp" + idSuffix) as UpdatePanel;
                                 
                                 children.Controls.Clear();
                                 children.Controls.Add(ua);
@@ -643,7 +643,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             }
                             // The dialog open script is registered even when no host placeholder
                             // was found.
-                            ScriptManager.RegisterStartupScript(this.Page, Page.GetType(), "myChildAppEdit", "$('#modChildApp" + obj + "').modal();", true);
+                            ScriptManager.RegisterStartupScript(this.Page, Page.GetType(), "myChildAppEdit", "$('#modChildApp" + idSuffix + "').modal();", true);
 
                         }
                     }

@@ -660,11 +660,11 @@ public partial class controls_surface_surface : ISurfaceBase
                                             // the stored value ends up holding only the last one.
                                             String tempPic = this.Server.MapPath(tempPath) + modifiedName;
 
-                                            String sessionPath = this.Server.MapPath("~/upload/surface/" + surfaceItemId.ToString() + "/");
+                                            String itemFolder = this.Server.MapPath("~/upload/surface/" + surfaceItemId.ToString() + "/");
 
-                                            //create the folder in the session directory if it doesnt exist
+                                            //create the temp and item folders if they dont exist
                                             utils.validateFolder(this.Server.MapPath(tempPath));
-                                            utils.validateFolder(sessionPath);
+                                            utils.validateFolder(itemFolder);
 
                                             data.surfaceFieldValueChar = surfaceItemId.ToString() + "/" + modifiedName;
 
@@ -672,14 +672,14 @@ public partial class controls_surface_surface : ISurfaceBase
                                             // The image is saved to the temp folder, then resized
                                             // to a maximum width of 800 into the item folder under
                                             // the same name.
-                                            utils.ResizeImageMaxWidth(tempPic, sessionPath, modifiedName, true, true, 800);
+                                            utils.ResizeImageMaxWidth(tempPic, itemFolder, modifiedName, true, true, 800);
                                             //now move the image to the appropriate folder
                                             if (surfaceItemId == 0)
                                             {
                                                 if (utils.verifySession("SurfaceItemImagesNotLinked"))
-                                                    Session["SurfaceItemImagesNotLinked"] = Session["SurfaceItemImagesNotLinked"] + ";" + sessionPath.TrimEnd('/') + "|" + modifiedName + "|" + data.surfaceFieldID;
+                                                    Session["SurfaceItemImagesNotLinked"] = Session["SurfaceItemImagesNotLinked"] + ";" + itemFolder.TrimEnd('/') + "|" + modifiedName + "|" + data.surfaceFieldID;
                                                 else
-                                                    Session["SurfaceItemImagesNotLinked"] = sessionPath.TrimEnd('/') + "|" + modifiedName + "|" + data.surfaceFieldID;
+                                                    Session["SurfaceItemImagesNotLinked"] = itemFolder.TrimEnd('/') + "|" + modifiedName + "|" + data.surfaceFieldID;
 
                                             }
                                             else
