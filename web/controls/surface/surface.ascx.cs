@@ -45,7 +45,7 @@ public partial class controls_surface_surface : ISurfaceBase
 		BindSurfaceGridColumnFilters(false);
 
 		// A persisting refresh rebinds the grid only and leaves the visible panel unchanged.
-		if (!isPersisting)// check if it a grid child table refresh
+		if (!isPersisting)
 		{
 			// show surface item depending on record id
 			if (item.recId > 0 | isNew)
@@ -146,11 +146,11 @@ public partial class controls_surface_surface : ISurfaceBase
 									data = framework_business.xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", prms, "pal_", false);
 									if (recordLimit > 0)
 									{
-										string lblrecordLimitText = " (Last " + recordLimit.ToString() + ")";
+										string recordLimitText = " (Last " + recordLimit.ToString() + ")";
 										// The suffix is appended only once, because the heading
 										// text survives repeated binds.
-										if (!lblPanelHeading.Text.Contains(lblrecordLimitText))
-											lblPanelHeading.Text = lblPanelHeading.Text + lblrecordLimitText;
+										if (!lblPanelHeading.Text.Contains(recordLimitText))
+											lblPanelHeading.Text = lblPanelHeading.Text + recordLimitText;
 
 										// The one-to-one shortcut applies only when the surface
 										// row limit is 1 and exactly one row came back; the first

@@ -120,7 +120,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     // One without it stores a lookup id plus an optional reason text.
                     if (field.relationalObject.Length > 0 && field.relationalObject != "0")
                     {
-                        surfaceFieldItem.surfaceFieldValueChar = ddl_list.SelectedValue.ToString();
+                        surfaceFieldItem.surfaceFieldValueChar = ddl_list.SelectedValue;
                         break;
                     }
                     int lookupId;
@@ -146,7 +146,7 @@ public partial class controls_surface_surface : ISurfaceBase
                     {
                         if (i.Selected)
                             if (lstvalues == string.Empty)
-                                lstvalues = i.Value.ToString();
+                                lstvalues = i.Value;
                             else
                                 lstvalues = lstvalues + "," + i.Value;
                     }
@@ -430,7 +430,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                     break;
 
-                    //MultiEntity, CheckboxLIST/MultiSelection
+                    //CheckboxList
                 case pNums.FieldType.COMPOUND2:
 
                     if (field.alternateView)
@@ -443,7 +443,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             foreach (ListItem itm in MChk.Items)
                             {
                                 if (itm.Selected)
-                                    MChecked += itm.Value.ToString() + "~R~" + "~|~";
+                                    MChecked += itm.Value + "~R~" + "~|~";
                             }
                             surfaceFieldItem.surfaceFieldValueChar = MChecked;
                         }
@@ -453,7 +453,7 @@ public partial class controls_surface_surface : ISurfaceBase
                         Panel pChk = (Panel)pnlSurfaceForm.FindControl(field.surfaceFieldName);
                         if (pChk != null)
                         {
-                            string Checked = "";
+                            string checkedValues = "";
                             foreach (Control cChk in pChk.Controls)
                             {
                                 // Only plain CheckBox controls count, because the type is compared
@@ -465,7 +465,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     if (chk.Checked)
                                     {
                                         string CheckID = "";
-                                        string CheckRow = "";
+                                        string checkText = "";
 
                                         // The option id is the text after the last underscore in
                                         // the checkbox ID. Any text the user typed comes from a
@@ -475,15 +475,15 @@ public partial class controls_surface_surface : ISurfaceBase
                                             CheckID = chk.ID.Substring(chk.ID.LastIndexOf("_") + 1);
                                             TextBox tOth = (TextBox)chk.Parent.FindControl(chk.ID + "Text");
                                             if (tOth != null)
-                                                CheckRow += tOth.Text;
+                                                checkText += tOth.Text;
                                         }
-                                        Checked += CheckID + "~R~" + CheckRow + "~|~";
+                                        checkedValues += CheckID + "~R~" + checkText + "~|~";
                                     }
                                     else
-                                        Checked += "~R~" + "~|~";
+                                        checkedValues += "~R~" + "~|~";
                                 }
                             }
-                            surfaceFieldItem.surfaceFieldValueChar = Checked;
+                            surfaceFieldItem.surfaceFieldValueChar = checkedValues;
                         }
                     }
                     break;

@@ -109,7 +109,6 @@ public partial class controls_surface_surface : ISurfaceBase
                 {
                     switch ((pNums.FieldType)objSurfaceField.surfaceFieldTypeId)
                     {
-                        //user var or rel
                         case pNums.FieldType.RelatedOrValueSurfaceField:
                             // Read-only related fields hide their "srt" label and show no value.
                             if (objSurfaceField.isReadOnly)
@@ -367,7 +366,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     txtSurfaceFormVariableNumber.Text = "";
                                 // On a clone, a controlled number keeps the new count instead of
                                 // the stored one.
-                                if (!IsClone || (IsClone && !objSurfaceField.isControlled))
+                                if (!IsClone || !objSurfaceField.isControlled)
                                 {
                                     foreach (oSurfaceFieldData objSurfaceFieldData in alSurfaceFieldData)
                                     {
@@ -589,7 +588,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     txtSurfaceFormSystemDateBox.Text = "";
                                 // On a clone, default-to-current dates keep today's date instead
                                 // of the stored one.
-                                if (!IsClone || (IsClone && !objSurfaceField.defaultToCurrent))
+                                if (!IsClone || !objSurfaceField.defaultToCurrent)
                                 {
                                     foreach (oSurfaceFieldData objSurfaceFieldData in alSurfaceFieldData)
                                     {
@@ -1230,7 +1229,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                                 foreach (DataRow dr in dtSource.Rows)
                                 {
-                                    string primarySurfaceItemId = dr["itemID"].ToString();
+                                    string sourceSurfaceItemId = dr["itemID"].ToString();
 
                                     oSurfaceItem newSurfaceItem = new oSurfaceItem();
                                     newSurfaceItem.createdBy = userId;
@@ -1242,7 +1241,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     newSurfaceItem.surfaceId = childSurfaceId;
                                     newSurfaceItem.recId = xData.SaveTyped("recId", typeof(oSurfaceItem), newSurfaceItem, "pal_", false);
 
-                                    foreach (oSurfaceFieldData objSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId", primarySurfaceItemId, "", "pal_", false))
+                                    foreach (oSurfaceFieldData objSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId", sourceSurfaceItemId, "", "pal_", false))
                                     {
                                         // Setting recId to 0 makes SaveTyped insert a new value
                                         // row instead of overwriting the source row.
@@ -1305,7 +1304,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         if (objSurfaceGridOptions.allowEdit && objSurfaceGridOptions.surfaceGridEditTypeId == 3)
                                         {
                                             int itemId = int.Parse(dtGrid.Rows[0]["itemId"].ToString());
-                                            System.Web.UI.WebControls.RepeaterItem item = rptRepeater.Items[0];
+                                            RepeaterItem item = rptRepeater.Items[0];
 
                                             EditChild(itemId, item, false);
                                         }

@@ -193,7 +193,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         // Only a new item (recId of zero or less) gets its parent
                                         // link set here. On an existing item the stored value
                                         // loaded from the database is kept unchanged.
-                                        if (_surfaceField.surfaceFieldName == "ParentSurfaceItemId" && _surfaceItem.recId <= 0)
+                                        if (_surfaceItem.recId <= 0)
                                         {
                                             int parentId = 0;
                                             // A child surface with no known parent item creates an
@@ -208,7 +208,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                                 // configured. A zero here aborts the save through
                                                 // the catch block rather than creating an orphan
                                                 // parent row.
-                                                if (IsChildSurface && ParentSurfaceId == 0)
+                                                if (ParentSurfaceId == 0)
                                                     throw new Exception("The parent surface Id for the child surface " + SurfaceApp.name + " is 0.");
                                                 int userId = 0;
                                                 if (utils.verifySession("user"))
@@ -260,7 +260,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     // optional companion "reason" textbox fills the char column.
                                     if (_surfaceField.relationalObject.Length > 0 && _surfaceField.relationalObject != "0")
                                     {
-                                        data.surfaceFieldValueChar = ddl_list.SelectedValue.ToString();
+                                        data.surfaceFieldValueChar = ddl_list.SelectedValue;
                                     }
                                     else
                                     {
@@ -288,7 +288,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         if (li.Selected)
                                         {
                                             if (values == string.Empty)
-                                                values = li.Value.ToString();
+                                                values = li.Value;
                                             else
                                                 values = values + "," + li.Value;
                                         }
@@ -590,7 +590,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                         string resultCbl = "";
                                         foreach (ListItem cbLi in cbl.Items)
                                             if (cbLi.Selected)
-                                                resultCbl = resultCbl + cbLi.Value.ToString() + "~R~~|~";
+                                                resultCbl = resultCbl + cbLi.Value + "~R~~|~";
                                         data.surfaceFieldValueChar = resultCbl;
                                     }
                                 }
@@ -649,7 +649,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     int surfaceItemId = data.surfaceItemId;
                                     if (fu.UploadedFiles.Count > 0)
                                     {
-                                        foreach (Telerik.Web.UI.UploadedFile pic in fu.UploadedFiles)
+                                        foreach (UploadedFile pic in fu.UploadedFiles)
                                         {
                                             //save a copy in a temporary folder for file resizing
                                             String fileExtension = pic.GetExtension();
@@ -673,7 +673,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                             // to a maximum width of 800 into the item folder under
                                             // the same name.
                                             utils.ResizeImageMaxWidth(tempPic, itemFolder, modifiedName, true, true, 800);
-                                            //now move the image to the appropriate folder
+                                            //an item not saved yet keeps the image in the session, to be linked when it is saved
                                             if (surfaceItemId == 0)
                                             {
                                                 if (utils.verifySession("SurfaceItemImagesNotLinked"))
@@ -686,7 +686,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                             {
                                                 // For a saved item the preview div shows the new
                                                 // image straight away.
-                                                System.Web.UI.HtmlControls.HtmlGenericControl bkDiv = (System.Web.UI.HtmlControls.HtmlGenericControl)pnlSurfaceForm.FindControl(_surfaceField.surfaceFieldName + "Div");
+                                                HtmlGenericControl bkDiv = (HtmlGenericControl)pnlSurfaceForm.FindControl(_surfaceField.surfaceFieldName + "Div");
                                                 if (bkDiv != null)
                                                 {
                                                     string path = "/upload/surface/" + surfaceItemId.ToString() + "/" + modifiedName;
