@@ -114,7 +114,7 @@ public partial class _Default : System.Web.UI.Page
                         imageAsk = imagePath + imageType + "/" + i.fileName;
                     else if (i.title == "Home Publications Testimonials")
                         imagePublications = imagePath + imageType + "/" + i.fileName;
-                };
+                }
 
                 homeContent = homeContent.Replace("{Image Pre Post Operative Care}", imagePreCare);
                 homeContent = homeContent.Replace("{Image Shoulder Conditions}", imageShoulder);
