@@ -323,7 +323,7 @@ public partial class controls_surface_surface : ISurfaceBase
     /// <summary>The text a stored value shows, by its field's type.</summary>
     private string ViewText(oSurfaceField field, oSurfaceFieldData data)
     {
-        switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), field.surfaceFieldTypeId))
+        switch ((pNums.FieldType)field.surfaceFieldTypeId)
         {
             case pNums.FieldType.Number:
                 return data.surfaceFieldValueNum.ToString();
