@@ -421,8 +421,8 @@ public partial class controls_surface_surface : ISurfaceBase
                         address += "~6~" + addressMobile.Text;
                     // The length check runs after Substring, so an address shorter than three
                     // characters throws before it is tested. When the last part ends in "~|~",
-                    // that separator is cut off; with the sixth part present, the string already ends in its
-                    // text and is left as it is.
+                    // that separator is cut off; with the sixth part present, the string already
+                    // ends in its text and is left as it is.
                     if (address.Substring(address.Length - 3).Equals("~|~") && address.Length > 3)
                         address = address.Substring(0, address.Length - 3);
 
